@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using ZENLEREX.Win.Frm;
 using ZENLEREX.Win.Common;
-using ZENLEREX.Win.UserControl.GridInput;
 using System.Data;
 using ZENLEREX.Client.Xs;
 using ZENLEREX.Client.Xs.InvoiceGoldTax;

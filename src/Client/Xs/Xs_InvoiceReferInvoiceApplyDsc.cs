@@ -169,7 +169,7 @@ namespace ZENLEREX.Client.Xs
 			DataSet QueryRequestData = XMLdata.CreatInDataSet(ObjectCode);
 			if (QueryCondition != null)	QueryRequestData.Tables.Add(QueryCondition);
 			DataSet ReturnData = new DataSet();
-			if (StaticVariable.sZENLEREXWebService.Execute(QueryRequestData, ref ReturnData))
+			if (StaticVariable.sZENLEREXWebService.Execute(QueryRequestData, out ReturnData))
 			{
 				DataTable retDT;
 				retDT = ReturnData.Tables[QueryReturnTableName];

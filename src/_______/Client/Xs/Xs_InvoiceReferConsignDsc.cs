@@ -278,7 +278,7 @@ namespace ZENLEREX.Client.Xs
             dsInfo.Tables.Add(QueryCondition);
             //读客户端
             DataSet outDataSet = new DataSet();
-            if (ZENLEREX.Win.Common.StaticVariable.sZENLEREXWebService.Execute(dsInfo, ref outDataSet))
+            if (ZENLEREX.Win.Common.StaticVariable.sZENLEREXWebService.Execute(dsInfo, out outDataSet))
             {
                 DataTable dtGrid = outDataSet.Tables[this.QueryReturnTableName];
                 //赋数据源
