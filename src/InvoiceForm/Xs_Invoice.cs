@@ -1053,7 +1053,6 @@ namespace ZENLEREX.Client.Xs
 					this.FindControl("RedBlueFlag").Text="0";
 					this.FindControl("BillCode").Text="1460";
 					ReferInvoice.Visible=false;
-					this.ReferButton.DropDownMenu=null;
 					this.ReferButton.Style=System.Windows.Forms.ToolBarButtonStyle.PushButton;
 					break;
 				case "1461":
@@ -1070,7 +1069,6 @@ namespace ZENLEREX.Client.Xs
 					this.FindControl("RedBlueFlag").Text="0";
 					this.FindControl("BillCode").Text="1462";
 					ReferInvoice.Visible=false;
-					this.ReferButton.DropDownMenu=null;
 					this.ReferButton.Style=System.Windows.Forms.ToolBarButtonStyle.PushButton;
 					break;
 				case "1463":
