@@ -70,5 +70,133 @@ namespace ZENLEREX.Tests
 			Assert.Equal("2026", Text(f, "Year").Length == 4 ? "2026" : Text(f, "Year"));
 			Assert.Equal("柒拾玖元伍角捌分", Text(f, "ChinaMoney"));
 		}
+	
+		[Fact]
+		public void SaveRefusesEmptyRequiredInputAndQuantityNotAboveZero()
+		{
+			UI.SignIn();
+			Xs_Invoice f = Open("1460");
+			UI.Click(f, "AddButton");
+			GridInput g = UI.Find<GridInput>(f, "Grid");
+			UI.Edit(g, 1, "MaterialCode", "M002");
+			UI.Edit(g, 1, "Quantity", "-2");
+			Assert.Equal("\"客户编码\"不能为空！", UI.Run(() => UI.Click(f, "SaveButton")).Single());
+			UI.Type(f, "CusCode", "C002");
+			Assert.Equal("第(1)行产品的数量(-2.00)不能小于等于0！", UI.Run(() => UI.Click(f, "SaveButton")).Single());
+			Assert.Equal(0, f.OperationState);
+			UI.Click(f, "QuitButton");
+			Assert.Equal(2, f.OperationState);
+			Assert.Equal("", Text(f, "CusCode"));
+		}
+
+		internal static void Browse(int Row, System.Action<Xs_Invoice> Act)
+		{
+			Xs_InvoiceList myList = ListTests.Query();
+			ListTests.Grid(myList).Row = Row;
+			UI.Run(() => UI.Click(myList, "BrowseButton"), f => { Act((Xs_Invoice)f); f.Close(); });
+			myList.Close();
+		}
+
+		[Fact]
+		public void UpdateThenSaveKeepsTheBill()
+		{
+			UI.SignIn();
+			Browse(3, f =>
+			{
+				UI.Key(f, Keys.F3);
+				Assert.Equal(1, f.OperationState);
+				UI.Edit(UI.Find<GridInput>(f, "Grid"), 2, "Quantity", "20");
+				UI.Type(f, "Remark", "改数量");
+				UI.Key(f, Keys.F6);
+				Assert.Equal(2, f.OperationState);
+				Assert.Equal("壹仟伍佰捌拾贰元整", Text(f, "ChinaMoney"));
+			});
+			Browse(3, f => Assert.Equal(new[] { "改数量", "20", "3" }, new[] { Text(f, "Remark"), UI.Cell(UI.Find<GridInput>(f, "Grid"), 2, "Quantity"), Text(f, "InvoiceMainID") }));
+		}
+
+		[Fact]
+		public void CheckAsksOrRefusesOverTheCreditLimitThenAbandonCheck()
+		{
+			foreach (string sSetting in new[] { "1", "2" })
+			{
+				UI.SignIn("admin", d => System.IO.File.WriteAllText(d, System.IO.File.ReadAllText(d).Replace("\"Xs_CreditControl\" Value=\"1\"", "\"Xs_CreditControl\" Value=\"" + sSetting + "\"")));
+				Xs_Invoice f = Open("1460");
+				UI.Click(f, "AddButton");
+				UI.Type(f, "CusCode", "C001");
+				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "MaterialCode", "M001");
+				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "Quantity", "40");
+				UI.Click(f, "SaveButton");
+				string sMessage = "客户华东电子有限公司信用额度5000.00，已用1130.00，本次4800.00，超出信用额度！";
+				if (sSetting == "1")
+				{
+					Assert.Equal(sMessage + "是否继续！", UI.Run(() => UI.Click(f, "CheckButton"), UI.Answer("NoButton")).Single());
+					Assert.Equal("", Text(f, "CheckerName"));
+					UI.Run(() => UI.Click(f, "CheckButton"), UI.Answer("YesButton"));
+					Assert.Equal("系统管理员", Text(f, "CheckerName"));
+					Assert.False(UI.Enabled(f, "CheckButton"));
+					UI.Click(f, "AbandonCheckButton");
+					Assert.Equal("", Text(f, "Checker"));
+					Assert.True(UI.Enabled(f, "CheckButton"));
+				}
+				else
+				{
+					Assert.Equal(sMessage + "禁止交易！", UI.Run(() => UI.Click(f, "CheckButton")).Single());
+					Assert.Equal("", Text(f, "Checker"));
+				}
+			}
+		}
+
+		[Fact]
+		public void InvalidateLocksTheBillAndRenameChangesTheLine()
+		{
+			UI.SignIn();
+			Browse(3, f =>
+			{
+				UI.Find<GridInput>(f, "Grid").Row = 2;
+				Assert.Equal("更名完成！", UI.Run(() => UI.Click(f, "UpdateNameButton"), q => { UI.Find<Control>(q, "InvMaterialName").Text = "无线鼠标"; UI.Press(q, "OkButton"); }).Single());
+				Assert.Equal("无线鼠标", UI.Cell(UI.Find<GridInput>(f, "Grid"), 2, "InvMaterialName"));
+				UI.Click(f, "InvalideButton");
+				Assert.Equal("系统管理员", Text(f, "InvalideMakerName"));
+				Assert.False(UI.Enabled(f, "InvalideButton") || UI.Enabled(f, "CheckButton") || UI.Enabled(f, "GoldTaxButton"));
+				Assert.Equal("当前单据已作废,不能修改！", UI.Run(() => UI.Click(f, "UpdateButton")).Single());
+			});
+		}
+
+		[Fact]
+		public void PagingMovesOverTheRowsTheListFound()
+		{
+			UI.SignIn();
+			Browse(2, f =>
+			{
+				UI.Click(f, "DownRowButton");
+				Assert.Equal("3", Text(f, "InvoiceMainID"));
+				UI.Click(f, "EndRowButton");
+				UI.Click(f, "DownRowButton");
+				Assert.Equal("4", Text(f, "InvoiceMainID"));
+				UI.Click(f, "TopRowButton");
+				Assert.Equal("销售专用发票", f.Text);
+				UI.Click(f, "HeadRowButton");
+				Assert.Equal("1", Text(f, "InvoiceMainID"));
+				UI.Click(f, "TopRowButton");
+				Assert.Equal("1", Text(f, "InvoiceMainID"));
+			});
+		}
+
+		[Fact]
+		public void UserWithoutRightsIsRefusedEachOperation()
+		{
+			UI.SignIn("guest");
+			Browse(3, f =>
+			{
+				Assert.False(UI.Find<GridInput>(f, "Grid").Cols["InvMaterialName"].Visible);
+				foreach (string sTag in new[] { "AddButton", "UpdateButton", "DelButton", "CheckButton", "InvalideButton", "UpdateNameButton" })
+					Assert.Contains("没有此操作权限", UI.Run(() => UI.Click(f, sTag)).Single());
+				Assert.Equal(2, f.OperationState);
+				Assert.Contains("没有此操作权限", UI.Run(() => UI.Key(f, Keys.F5)).Single());
+			});
+			Xs_InvoiceList myList = ListTests.Query();
+			Assert.Contains("没有此操作权限", UI.Run(() => UI.Click(myList, "AddButton")).Single());
+			Assert.Contains("没有此操作权限", UI.Run(() => UI.Click(myList, "CopyButton")).Single());
+		}
 	}
 }

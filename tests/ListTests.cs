@@ -1,0 +1,93 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using ZENLEREX.Client.Xs;
+using ZENLEREX.Win.UserControl;
+
+namespace ZENLEREX.Tests
+{
+	public class ListTests
+	{
+		internal static Xs_InvoiceList Query(params string[] Conditions)
+		{
+			Xs_InvoiceList myList = new Xs_InvoiceList();
+			myList.Show();
+			UI.Run(() => UI.Click(myList, "QueryButton"), f =>
+			{
+				for (int i = 0; i < Conditions.Length; i += 2)
+					UI.Find<Control>(f, Conditions[i]).Text = Conditions[i + 1];
+				UI.Press(f, "OkButton");
+			});
+			return myList;
+		}
+
+		internal static C1.Win.C1FlexGrid.C1FlexGrid Grid(Form f) { return UI.Find<C1.Win.C1FlexGrid.C1FlexGrid>(f, "gridQuery1"); }
+
+		[Fact]
+		public void QueryRefreshAndExit()
+		{
+			UI.SignIn();
+			Xs_InvoiceList myList = Query("BillDate_From", "2026-12-02", "BillDate_To", "2026-12-03");
+			Assert.Equal(3, Grid(myList).Rows.Count);
+			Assert.Equal("1461-20261202-001", Grid(myList)[1, "InvoiceCode"]);
+			Assert.Equal("1356", Grid(myList)[2, "WholeMoney"]);
+			myList.Close();
+			myList = Query("CusCode", "C002");
+			Assert.Equal(new object[] { "1462", "1463" }, new[] { Grid(myList)[1, "BillCode"], Grid(myList)[2, "BillCode"] });
+			Grid(myList).Row = 2;
+			UI.Run(() => UI.Click(myList, "BrowseButton"), f =>
+			{
+				Assert.Equal("否", UI.Run(() => UI.Click(f, "DelButton"), UI.Answer("NoButton")).Count == 1 ? "否" : "");
+				Assert.Equal("4", InvoiceTests.Text(f, "InvoiceMainID"));
+				Assert.Equal("是否删除当前单据？", UI.Run(() => UI.Click(f, "DelButton"), UI.Answer("YesButton")).Single());
+				Assert.Equal("3", InvoiceTests.Text(f, "InvoiceMainID"));
+				f.Close();
+			});
+			UI.Click(myList, "RefreshButton");
+			Assert.Equal(2, Grid(myList).Rows.Count);
+			UI.Click(myList, "ExitButton");
+			Assert.True(myList.IsDisposed);
+		}
+
+		[Fact]
+		public void BrowseAndDoubleClickOpenTheSelectedBill()
+		{
+			UI.SignIn();
+			Xs_InvoiceList myList = Query();
+			Grid(myList).Row = 3;
+			string sCode = null;
+			UI.Run(() => UI.Click(myList, "BrowseButton"), f => { sCode = InvoiceTests.Text(f, "InvoiceCode") + InvoiceTests.Text(f, "Title"); f.Close(); });
+			Assert.Equal("1462-20261203-001销售专用发票", sCode);
+			Grid(myList).Row = 1;
+			UI.Run(() => typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Grid(myList), new object[] { System.EventArgs.Empty }),
+				f => { sCode = InvoiceTests.Text(f, "InvoiceCode"); f.Close(); });
+			Assert.Equal("1460-20261201-001", sCode);
+		}
+
+		[Fact]
+		public void AddAsksTheTypeAndCopyGivesANewIdAndCode()
+		{
+			UI.SignIn();
+			Xs_InvoiceList myList = Query();
+			string[] myBill = null;
+			UI.Run(() => UI.Click(myList, "AddButton"),
+				f => { UI.Find<RadioButton>(f, "InvoiceTypeSelect1463").Checked = true; UI.Press(f, "OkButton"); },
+				f => { myBill = new[] { f.Text, InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "RedBlueFlag") }; f.Close(); });
+			Assert.Equal(new[] { "销售专用发票(红字)", "5", "1" }, myBill);
+			Grid(myList).Row = 3;
+			UI.Run(() => UI.Key(myList, Keys.F5), f => f.Close());
+			Xs_Invoice myCopy = null;
+			UI.Run(() => UI.Click(myList, "CopyButton"), f =>
+			{
+				myCopy = (Xs_Invoice)f;
+				myBill = new[] { InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "InvoiceCode"), InvoiceTests.Text(f, "CusCode"), UI.Cell(UI.Find<GridInput>(f, "Grid"), 2, "MaterialCode") };
+				UI.Run(() => UI.Click(f, "SaveButton"));
+				f.Close();
+			});
+			Assert.Equal("5", myBill[0]);
+			Assert.StartsWith("1460-", myBill[1]);
+			Assert.Equal(new[] { "C002", "M003" }, myBill.Skip(2));
+			Assert.Equal(4, Grid(Query("CusCode", "C002")).Rows.Count);
+		}
+	}
+}
