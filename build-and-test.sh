@@ -2,7 +2,7 @@
 # Installs what the machine lacks, starts CUPS with the cups-pdf printer as the default, builds, runs the tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-PACKAGES="mono-runtime mono-devel libmono-system-windows-forms4.0-cil libmono-system-data4.0-cil libmono-system-xml-linq4.0-cil xvfb xauth fonts-noto-cjk cups cups-pdf poppler-utils"
+PACKAGES="mono-runtime mono-devel libmono-system-windows-forms4.0-cil libmono-system-data4.0-cil libmono-system-xml-linq4.0-cil xvfb xauth fonts-noto-cjk cups cups-pdf poppler-utils xdotool"
 if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $PACKAGES >/dev/null
