@@ -126,7 +126,7 @@ namespace ZENLEREX.Tests
 				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "MaterialCode", "M001");
 				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "Quantity", "40");
 				UI.Click(f, "SaveButton");
-				string sMessage = "客户华东电子有限公司信用额度5000.00，已用1130.00，本次4800.00，超出信用额度！";
+				string sMessage = "客户华东电子有限公司信用额度5000.00，已用1243.00，本次4800.00，超出信用额度！";
 				if (sSetting == "1")
 				{
 					Assert.Equal(sMessage + "是否继续！", UI.Run(() => UI.Click(f, "CheckButton"), UI.Answer("NoButton")).Single());

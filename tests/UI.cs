@@ -103,9 +103,20 @@ namespace ZENLEREX.Tests
 			f.ActiveControl = Find<Control>(f, "Remark") == myInput ? Find<Control>(f, "CusName") : Find<Control>(f, "Remark");
 		}
 
-		/// <summary>Edits a grid cell as the user does.</summary>
+		/// <summary>Edits a grid cell as the user does (a tick box as its click does).</summary>
 		public static void Edit(GridInput g, int Row, string Column, string Text)
 		{
+			if (g.Columns[Column] is DataGridViewCheckBoxColumn)
+			{
+				g.CurrentCell = ((DataGridView)g).Rows[Row - g.Rows.Fixed].Cells[Column];
+				g.BeginEdit(true);
+				IDataGridViewEditingCell myCell = (IDataGridViewEditingCell)g.CurrentCell;
+				myCell.EditingCellFormattedValue = bool.Parse(Text);
+				myCell.EditingCellValueChanged = true;
+				g.NotifyCurrentCellDirty(true);
+				g.EndEdit();
+				return;
+			}
 			g.CurrentCell = ((DataGridView)g).Rows[Row - g.Rows.Fixed].Cells[Column];
 			g.BeginEdit(true);
 			if (g.EditingControl != null)

@@ -206,7 +206,7 @@ namespace ZENLEREX.Server
 					continue;
 				DataRow myPolicy = Table("PricePolicy").Select()
 					.Where(p => V(p, "MaterialCode") == V(c, "MaterialCode") && string.CompareOrdinal(V(p, "StartDate"), V(c, "BillDate")) <= 0 && (V(p, "EndDate") == "" || string.CompareOrdinal(V(p, "EndDate"), V(c, "BillDate")) >= 0))
-					.Where(p => V(p, "CusCode") == V(c, "CusCode") || (V(p, "CusCode") == "" && (V(p, "CusPriceCode") == V(c, "CusPriceCode") || V(p, "CusPriceCode") == "")))
+					.Where(p => V(p, "CusCode") == "" ? V(p, "CusPriceCode") == "" || V(p, "CusPriceCode") == V(c, "CusPriceCode") : V(p, "CusCode") == V(c, "CusCode"))
 					.OrderBy(p => V(p, "CusCode") != "" ? 0 : V(p, "CusPriceCode") != "" ? 1 : 2).FirstOrDefault();
 				myTable.Rows.Add(new object[] { myPolicy == null ? 0 : D(myPolicy, "Price") });
 			}
