@@ -75,10 +75,10 @@ namespace ZENLEREX.Win.Frm
 				using (Font myFont = new Font("Noto Sans CJK SC", 9), myTitleFont = new Font("Noto Sans CJK SC", 16, FontStyle.Bold))
 				{
 					Graphics g = e.Graphics;
-					float x = e.MarginBounds.Left, y = e.MarginBounds.Top, h = myFont.GetHeight(g) + 4;
+					float x = e.MarginBounds.Left, y = e.MarginBounds.Top, h = 22;
 					string sTitle = myMain[InputStyles.Attr(myStyle, "Title")].ToString();
 					g.DrawString(sTitle, myTitleFont, Brushes.Black, x + (e.MarginBounds.Width - g.MeasureString(sTitle, myTitleFont).Width) / 2, y);
-					y += myTitleFont.GetHeight(g) + 10;
+					y += 40;
 					int i = 0;
 					foreach (XElement f in myStyle.Elements("Field"))
 					{
@@ -96,8 +96,7 @@ namespace ZENLEREX.Win.Frm
 							string sName = InputStyles.Attr(c, "Name");
 							string s = r < 0 ? InputStyles.Attr(c, "Caption") : r < myLines.Rows.Count ? myLines.Rows[r][sName].ToString()
 								: InputStyles.Attr(c, "Sum") == "1" ? myLines.Rows.Cast<DataRow>().Sum(l => l[sName] == DBNull.Value ? 0 : decimal.Parse(l[sName].ToString())).ToString() : cx == x ? "合计" : "";
-							g.DrawRectangle(Pens.Black, cx, y, float.Parse(InputStyles.Attr(c, "Width")), h);
-							g.DrawString(s, myFont, Brushes.Black, new RectangleF(cx + 2, y + 2, float.Parse(InputStyles.Attr(c, "Width")) - 4, h - 2));
+							g.DrawString(s, myFont, Brushes.Black, cx + 2, y + 3);
 							cx += float.Parse(InputStyles.Attr(c, "Width"));
 						}
 						y += h;

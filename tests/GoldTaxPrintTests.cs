@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using ZENLEREX.Client.Xs;
+
+namespace ZENLEREX.Tests
+{
+	public class GoldTaxPrintTests
+	{
+		static MenuItem GoldTaxItem(Form f, string Text)
+		{
+			return f.Controls.OfType<ToolBar>().First().Buttons.Cast<ToolBarButton>().First(b => "GoldTaxButton".Equals(b.Tag)).DropDownMenu.MenuItems.Cast<MenuItem>().First(m => m.Text == Text);
+		}
+
+		[Fact]
+		public void GoldTaxIssuesPrintsAndCancelsTheInvoice()
+		{
+			UI.SignIn();
+			File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GoldTaxCard.xml"));
+			InvoiceTests.Browse(1, f =>
+			{
+				UI.Click(f, "GoldTaxButton");
+				Assert.Equal("00000001", InvoiceTests.Text(f, "OriginCode"));
+				GoldTaxItem(f, "开票").PerformClick();
+				Assert.Equal("00000001", InvoiceTests.Text(f, "OriginCode"));
+			});
+			InvoiceTests.Browse(1, f =>
+			{
+				Assert.Equal("00000001", InvoiceTests.Text(f, "OriginCode"));
+				Assert.Equal("金税发票00000001已打印！", UI.Run(() => GoldTaxItem(f, "打印").PerformClick()).Single());
+				GoldTaxItem(f, "作废").PerformClick();
+				Assert.Equal(new[] { "系统管理员", "" }, new[] { InvoiceTests.Text(f, "InvalideMakerName"), InvoiceTests.Text(f, "Checker") });
+				Assert.Contains("金税卡拒绝打印", UI.Run(() => GoldTaxItem(f, "打印").PerformClick()).Single());
+			});
+		}
+
+		[Fact]
+		public void PrintViewShowsTheBillAndPrintMakesAPdf()
+		{
+			UI.SignIn();
+			string[] myDirs = { "/root/PDF", "/var/spool/cups-pdf/ANONYMOUS" };
+			foreach (string d in myDirs.Where(Directory.Exists))
+				foreach (string p in Directory.GetFiles(d, "*.pdf"))
+					File.Delete(p);
+			InvoiceTests.Browse(3, f =>
+			{
+				string sPreview = null;
+				UI.Run(() => UI.Click(f, "PrintViewButton2"), p => { sPreview = p.Text + ((PrintPreviewDialog)p).Document.DocumentName; p.Close(); });
+				Assert.Equal("打印预览 - 销售专用发票销售专用发票", sPreview);
+				UI.Click(f, "PrintButton2");
+			});
+			string sPdf = null;
+			for (int i = 0; i < 60 && sPdf == null; i++, System.Threading.Thread.Sleep(500))
+				sPdf = myDirs.Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "*.pdf")).FirstOrDefault();
+			Assert.NotNull(sPdf);
+			Process p2 = Process.Start(new ProcessStartInfo("pdftotext", "\"" + sPdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+			string sText = p2.StandardOutput.ReadToEnd();
+			Assert.Contains("1462-20261203-001", sText);
+			Assert.Contains("北方机械厂", sText);
+			Assert.Contains("1356", sText);
+		}
+	}
+}
