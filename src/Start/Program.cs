@@ -20,14 +20,9 @@ namespace ZENLEREX.Client.Xs
 				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerData.xml"), sDataFile);
 			StaticVariable.sZENLEREXWebService = new ZENLEREX.Server.ZENLEREXWebService(sDataFile);
 			StaticVariable.OperationUserCode = Environment.GetEnvironmentVariable("ZENLEREX_USER") ?? ConfigurationManager.AppSettings["UserCode"];
-			DataSet myDataSet = new AccessDataSet().CreatInDataSet("Gy_User");
-			DataTable myCondition = myDataSet.Tables.Add("QueryCondition");
-			myCondition.Columns.Add("Name");
-			myCondition.Columns.Add("Value");
-			myCondition.Rows.Add(new object[] { "UserCode", StaticVariable.OperationUserCode });
-			DataSet returnDS;
-			if (StaticVariable.sZENLEREXWebService.Execute(myDataSet, out returnDS) && returnDS.Tables["ReturnTable"].Rows.Count > 0)
-				StaticVariable.OperationUserName = returnDS.Tables["ReturnTable"].Rows[0]["UserName"].ToString();
+			DataRow myUser = ZENLEREX.Win.UserControl.InputStyles.Lookup("Users", "UserCode", StaticVariable.OperationUserCode);
+			if (myUser != null)
+				StaticVariable.OperationUserName = myUser["UserName"].ToString();
 			Application.Run(new MainForm());
 		}
 	}
@@ -50,6 +45,7 @@ namespace ZENLEREX.Client.Xs
 			this.Menu = new MainMenu(new MenuItem[] { myMenu });
 			this.IsMdiContainer = true;
 			this.Text = "ZENLEREX 销售发票 - " + StaticVariable.OperationUserName;
+			this.ClientSize = new System.Drawing.Size(1200, 840);
 			this.WindowState = FormWindowState.Maximized;
 		}
 	}

@@ -114,6 +114,7 @@ namespace ZENLEREX.Win.Frm
 				{
 					myPreview.Document = myDocument;
 					myPreview.Text = "打印预览 - " + Form.Text;
+					myPreview.ClientSize = new Size(800, 760);
 					myPreview.ShowDialog();
 				}
 			else

@@ -59,8 +59,7 @@ namespace ZENLEREX.Win.Frm
 			set
 			{
 				_InputTextStylesCode = value;
-				InputStyles.Build(myPanel, value);
-				this.Text = InputStyles.Attr(InputStyles.Load(value), "Caption");
+				this.Text = InputStyles.Attr(InputStyles.Build(myPanel, value), "Caption");
 				this.ClientSize = new Size(Math.Max(this.ClientSize.Width, 900), Math.Max(this.ClientSize.Height, 520));
 				foreach (XPButton b in Descendants(myPanel).OfType<XPButton>())
 					b.Click += delegate (object sender, EventArgs e) { if (ButtonClick != null) ButtonClick(sender, e); };

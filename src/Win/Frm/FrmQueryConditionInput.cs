@@ -32,7 +32,7 @@ namespace ZENLEREX.Win.Frm
 			OkButton.SetBounds(166, 196, 80, 26);
 			DefaultButton.SetBounds(256, 196, 80, 26);
 			OkButton.Anchor = DefaultButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-			myExplain.Text = "说明：未录入的条件不参与查询。";
+			myExplain.Text = "空条件不参与查询";
 			myExplain.SetBounds(8, 200, 150, 20);
 			myExplain.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
 			this.Controls.AddRange(new Control[] { OkButton, DefaultButton, myExplain });
@@ -48,6 +48,9 @@ namespace ZENLEREX.Win.Frm
 				InputStyles.Build(this, value);
 				Control myHead = this.Controls.OfType<Panel>().Last();
 				this.ClientSize = new Size(Math.Max(this.ClientSize.Width, myHead.Controls.Cast<Control>().Select(c => c.Right + 12).DefaultIfEmpty(0).Max()), myHead.Height + 44);
+				OkButton.Location = new Point(this.ClientSize.Width - 180, this.ClientSize.Height - 33);
+				DefaultButton.Location = new Point(this.ClientSize.Width - 90, this.ClientSize.Height - 33);
+				myExplain.Location = new Point(8, this.ClientSize.Height - 29);
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace ZENLEREX.Win.UserControl
 		/// <summary>
 		/// 按样式在容器中创建控件：输入控件与按钮依次排列，表格填充其余部分
 		/// </summary>
-		public static void Build(Control Container, string StylesCode)
+		public static XElement Build(Control Container, string StylesCode)
 		{
 			XElement myStyle = Load(StylesCode);
 			Panel myHead = new Panel();
@@ -48,6 +48,7 @@ namespace ZENLEREX.Win.UserControl
 				Container.Controls.Add(myGrid);
 				myGrid.BringToFront();
 			}
+			return myStyle;
 		}
 
 		private static int Place(Control Parent, XElement Style, int Top)
