@@ -23,15 +23,17 @@ namespace ZENLEREX.Win.Frm
 
 		public FrmBillDataSourceConsult()
 		{
-			FlowLayoutPanel myButtons = new FlowLayoutPanel();
+			Panel myButtons = new Panel();
 			myButtons.Dock = DockStyle.Bottom;
-			myButtons.Height = 36;
-			myButtons.FlowDirection = FlowDirection.RightToLeft;
+			myButtons.Height = 34;
 			Button[] myButtonList = { CancelOperationButton, OkButton, AllClearButton, AllSelectButton, QueryButton };
 			string[] myTexts = { "取消", "确定", "全清", "全选", "查询" };
 			for (int i = 0; i < myButtonList.Length; i++)
+			{
 				myButtonList[i].Text = myTexts[i];
-			myButtons.Controls.AddRange(myButtonList);
+				myButtonList[i].Dock = DockStyle.Right;
+				myButtons.Controls.Add(myButtonList[i]);
+			}
 			myPanel.Dock = DockStyle.Fill;
 			this.Controls.AddRange(new Control[] { myPanel, myButtons });
 			this.StartPosition = FormStartPosition.CenterParent;
@@ -60,7 +62,7 @@ namespace ZENLEREX.Win.Frm
 			{
 				_InputTextStylesCode = value;
 				this.Text = InputStyles.Attr(InputStyles.Build(myPanel, value), "Caption");
-				this.ClientSize = new Size(Math.Max(this.ClientSize.Width, 900), Math.Max(this.ClientSize.Height, 520));
+				this.ClientSize = new Size(Math.Max(this.ClientSize.Width, 960), Math.Max(this.ClientSize.Height, 520));
 				foreach (XPButton b in Descendants(myPanel).OfType<XPButton>())
 					b.Click += delegate (object sender, EventArgs e) { if (ButtonClick != null) ButtonClick(sender, e); };
 				foreach (GridInput g in myPanel.Controls.OfType<GridInput>())

@@ -84,7 +84,7 @@ namespace ZENLEREX.Win.UserControl
 					h = 0;
 				}
 				c.SetBounds(x + 6, y, c is GroupBox ? iColumns * 236 - 6 : w, c.Height);
-				x += w + 6;
+				x += c is GroupBox ? iColumns * 236 : w + 6;
 				h = Math.Max(h, c.Height);
 			}
 			Resume(Parent);
