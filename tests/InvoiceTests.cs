@@ -92,7 +92,7 @@ namespace ZENLEREX.Tests
 		internal static void Browse(int Row, System.Action<Xs_Invoice> Act)
 		{
 			Xs_InvoiceList myList = ListTests.Query();
-			ListTests.Grid(myList).Row = Row;
+			UI.Select(ListTests.Grid(myList), Row);
 			UI.Run(() => UI.Click(myList, "BrowseButton"), f => { Act((Xs_Invoice)f); f.Close(); });
 			myList.Close();
 		}
@@ -152,7 +152,7 @@ namespace ZENLEREX.Tests
 			UI.SignIn();
 			Browse(3, f =>
 			{
-				UI.Find<GridInput>(f, "Grid").Row = 2;
+				UI.Select(UI.Find<GridInput>(f, "Grid"), 2);
 				Assert.Equal("更名完成！", UI.Run(() => UI.Click(f, "UpdateNameButton"), q => { UI.Find<Control>(q, "InvMaterialName").Text = "无线鼠标"; UI.Press(q, "OkButton"); }).Single());
 				Assert.Equal("无线鼠标", UI.Cell(UI.Find<GridInput>(f, "Grid"), 2, "InvMaterialName"));
 				UI.Click(f, "InvalideButton");

@@ -34,7 +34,7 @@ namespace ZENLEREX.Tests
 			myList.Close();
 			myList = Query("CusCode", "C002");
 			Assert.Equal(new object[] { "1462", "1463" }, new[] { Grid(myList)[1, "BillCode"], Grid(myList)[2, "BillCode"] });
-			Grid(myList).Row = 2;
+			UI.Select(Grid(myList), 2);
 			UI.Run(() => UI.Click(myList, "BrowseButton"), f =>
 			{
 				Assert.Equal("否", UI.Run(() => UI.Click(f, "DelButton"), UI.Answer("NoButton")).Count == 1 ? "否" : "");
@@ -54,11 +54,11 @@ namespace ZENLEREX.Tests
 		{
 			UI.SignIn();
 			Xs_InvoiceList myList = Query();
-			Grid(myList).Row = 3;
+			UI.Select(Grid(myList), 3);
 			string sCode = null;
 			UI.Run(() => UI.Click(myList, "BrowseButton"), f => { sCode = InvoiceTests.Text(f, "InvoiceCode") + InvoiceTests.Text(f, "Title"); f.Close(); });
 			Assert.Equal("1462-20261203-001销售专用发票", sCode);
-			Grid(myList).Row = 1;
+			UI.Select(Grid(myList), 1);
 			UI.Run(() => typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Grid(myList), new object[] { System.EventArgs.Empty }),
 				f => { sCode = InvoiceTests.Text(f, "InvoiceCode"); f.Close(); });
 			Assert.Equal("1460-20261201-001", sCode);
@@ -74,7 +74,7 @@ namespace ZENLEREX.Tests
 				f => { UI.Find<RadioButton>(f, "InvoiceTypeSelect1463").Checked = true; UI.Press(f, "OkButton"); },
 				f => { myBill = new[] { f.Text, InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "RedBlueFlag") }; f.Close(); });
 			Assert.Equal(new[] { "销售专用发票(红字)", "5", "1" }, myBill);
-			Grid(myList).Row = 3;
+			UI.Select(Grid(myList), 3);
 			UI.Run(() => UI.Key(myList, Keys.F5), f => f.Close());
 			Xs_Invoice myCopy = null;
 			UI.Run(() => UI.Click(myList, "CopyButton"), f =>

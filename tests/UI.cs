@@ -126,6 +126,12 @@ namespace ZENLEREX.Tests
 			g.EndEdit();
 		}
 
+		/// <summary>Selects a row of a grid, as a click on it does.</summary>
+		public static void Select(C1.Win.C1FlexGrid.C1FlexGrid g, int Row)
+		{
+			g.CurrentCell = ((DataGridView)g).Rows[Row - g.Rows.Fixed].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+		}
+
 		public static string Cell(GridInput g, int Row, string Column)
 		{
 			return g[Row, Column] == null ? null : g[Row, Column].ToString();

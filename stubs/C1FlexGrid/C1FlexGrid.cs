@@ -31,15 +31,6 @@ namespace C1.Win.C1FlexGrid
 		public int Row
 		{
 			get { return CurrentCell == null ? -1 : CurrentCell.RowIndex + Rows.Fixed; }
-			set
-			{
-				foreach (DataGridViewColumn c in Columns)
-					if (c.Visible)
-					{
-						CurrentCell = base.Rows[value - Rows.Fixed].Cells[c.Index];
-						return;
-					}
-			}
 		}
 
 		internal DataGridViewColumn Column(string ColumnName)
@@ -156,7 +147,6 @@ namespace C1.Win.C1FlexGrid
 		private readonly DataGridViewColumn _Column;
 		internal Column(DataGridViewColumn GridColumn) { _Column = GridColumn; }
 
-		public string Name { get { return _Column.Name; } }
 		public bool Visible { get { return _Column.Visible; } set { _Column.Visible = value; } }
 		public bool AllowEditing { get { return !_Column.ReadOnly; } set { _Column.ReadOnly = !value; } }
 	}

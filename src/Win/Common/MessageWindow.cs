@@ -21,13 +21,12 @@ namespace ZENLEREX.Win.Common
 			myLabel.Text = Text;
 			myLabel.SetBounds(12, 12, 336, 70);
 			this.Controls.Add(myLabel);
-			DialogResult[] myResults = Buttons == MessageBoxButtons.YesNo ? new DialogResult[] { DialogResult.Yes, DialogResult.No }
-				: Buttons == MessageBoxButtons.OKCancel ? new DialogResult[] { DialogResult.OK, DialogResult.Cancel } : new DialogResult[] { DialogResult.OK };
+			DialogResult[] myResults = Buttons == MessageBoxButtons.YesNo ? new DialogResult[] { DialogResult.Yes, DialogResult.No } : new DialogResult[] { DialogResult.OK };
 			for (int i = 0; i < myResults.Length; i++)
 			{
 				Button myButton = new Button();
 				myButton.Name = myResults[i] + "Button";
-				myButton.Text = myResults[i] == DialogResult.Yes ? "是" : myResults[i] == DialogResult.No ? "否" : myResults[i] == DialogResult.OK ? "确定" : "取消";
+				myButton.Text = myResults[i] == DialogResult.Yes ? "是" : myResults[i] == DialogResult.No ? "否" : "确定";
 				myButton.DialogResult = myResults[i];
 				myButton.SetBounds(360 - (myResults.Length - i) * 90, 92, 80, 26);
 				this.Controls.Add(myButton);
