@@ -61,25 +61,16 @@ namespace ZENLEREX.Win.Frm
 			set
 			{
 				_InputTextStylesCode = value;
-				this.Text = InputStyles.Attr(InputStyles.Build(myPanel, value), "Caption");
+				System.Xml.Linq.XElement myStyle = InputStyles.Build(myPanel, value);
+				this.Text = InputStyles.Attr(myStyle, "Caption");
 				this.ClientSize = new Size(Math.Max(this.ClientSize.Width, 960), Math.Max(this.ClientSize.Height, 520));
-				foreach (XPButton b in Descendants(myPanel).OfType<XPButton>())
-					b.Click += delegate (object sender, EventArgs e) { if (ButtonClick != null) ButtonClick(sender, e); };
+				foreach (System.Xml.Linq.XElement b in myStyle.Descendants("Button"))
+					FindControl(InputStyles.Attr(b, "Name")).Click += delegate (object sender, EventArgs e) { if (ButtonClick != null) ButtonClick(sender, e); };
 				foreach (GridInput g in myPanel.Controls.OfType<GridInput>())
 				{
 					g.AllowEditing = true;
 					g.RowChange += delegate (object sender, GridInput.RowChangeEventArgs e) { if (InputGridCellEditChange != null) InputGridCellEditChange(sender, e); };
 				}
-			}
-		}
-
-		private static System.Collections.Generic.IEnumerable<Control> Descendants(Control Parent)
-		{
-			foreach (Control c in Parent.Controls)
-			{
-				yield return c;
-				foreach (Control d in Descendants(c))
-					yield return d;
 			}
 		}
 
