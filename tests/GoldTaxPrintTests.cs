@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using ZENLEREX.Client.Xs;
+using ZENLEREX.Win.UserControl;
 
 namespace ZENLEREX.Tests
 {
@@ -16,19 +17,25 @@ namespace ZENLEREX.Tests
 		}
 
 		[Fact]
-		public void GoldTaxIssuesPrintsAndCancelsTheInvoice()
+		public void GoldTaxIssuesPrintsAndCancelsTheInvoiceOfABillMadeInTheProgram()
 		{
 			UI.SignIn();
 			File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GoldTaxCard.xml"));
-			InvoiceTests.Browse(1, f =>
+			Xs_Invoice myBill = InvoiceTests.Open("1460");
+			UI.Click(myBill, "AddButton");
+			UI.Type(myBill, "CusCode", "C002");
+			UI.Edit(UI.Find<GridInput>(myBill, "Grid"), 1, "MaterialCode", "M002");
+			UI.Edit(UI.Find<GridInput>(myBill, "Grid"), 1, "Quantity", "4");
+			UI.Run(() => UI.Click(myBill, "SaveButton"));
+			UI.Run(() => UI.Click(myBill, "CheckButton"));
+			UI.Click(myBill, "GoldTaxButton");
+			Assert.Equal("00000001", InvoiceTests.Text(myBill, "OriginCode"));
+			myBill.MdiParent.Close();
+			Assert.Equal("00000001", ListTests.Grid(ListTests.Query())[5, "OriginCode"]);
+			InvoiceTests.Browse(5, f =>
 			{
-				UI.Click(f, "GoldTaxButton");
 				Assert.Equal("00000001", InvoiceTests.Text(f, "OriginCode"));
 				GoldTaxItem(f, "开票").PerformClick();
-				Assert.Equal("00000001", InvoiceTests.Text(f, "OriginCode"));
-			});
-			InvoiceTests.Browse(1, f =>
-			{
 				Assert.Equal("00000001", InvoiceTests.Text(f, "OriginCode"));
 				Assert.Equal("金税发票00000001已打印！", UI.Run(() => GoldTaxItem(f, "打印").PerformClick()).Single());
 				GoldTaxItem(f, "作废").PerformClick();

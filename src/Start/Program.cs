@@ -23,6 +23,7 @@ namespace ZENLEREX.Client.Xs
 			DataRow myUser = ZENLEREX.Win.UserControl.InputStyles.Lookup("Users", "UserCode", StaticVariable.OperationUserCode);
 			if (myUser != null)
 				StaticVariable.OperationUserName = myUser["UserName"].ToString();
+			Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { MessageWindow.Show(e.Exception.Message, StaticVariable.MessageBoxTitle); };
 			Application.Run(new MainForm());
 		}
 	}

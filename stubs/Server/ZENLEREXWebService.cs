@@ -87,7 +87,7 @@ namespace ZENLEREX.Server
 			DataRow myRow = Table.NewRow();
 			Table.Rows.Add(myRow);
 			foreach (DataColumn c in Source.Table.Columns)
-				if (Array.IndexOf(Skip, c.ColumnName) < 0 && Source[c] != DBNull.Value)
+				if (Array.IndexOf(Skip, c.ColumnName) < 0)
 					Set(myRow, c.ColumnName, Source[c]);
 			return myRow;
 		}
