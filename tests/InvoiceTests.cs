@@ -183,6 +183,23 @@ namespace ZENLEREX.Tests
 		}
 
 		[Fact]
+		public void AddAfterPagingMakesABillOfTheWindowsType()
+		{
+			UI.SignIn();
+			Browse(1, f =>
+			{
+				UI.Click(f, "DownRowButton");
+				Assert.Equal("销售普通发票(红字)", Text(f, "Title"));
+				UI.Click(f, "AddButton");
+				UI.Type(f, "CusCode", "C002");
+				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "MaterialCode", "M002");
+				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "Quantity", "2");
+				Assert.Empty(UI.Run(() => UI.Click(f, "SaveButton")));
+				Assert.Equal(new[] { "1460-", "1460", "0", "销售普通发票" }, new[] { Text(f, "InvoiceCode").Substring(0, 5), Text(f, "BillCode"), Text(f, "RedBlueFlag"), Text(f, "Title") });
+			});
+		}
+
+		[Fact]
 		public void UserWithoutRightsIsRefusedEachOperation()
 		{
 			UI.SignIn("guest");

@@ -65,29 +65,32 @@ namespace ZENLEREX.Tests
 		}
 
 		[Fact]
-		public void AddAsksTheTypeAndCopyGivesANewIdAndCode()
+		public void AddAndCopyNumberTheBillAsItsType()
 		{
 			UI.SignIn();
 			Xs_InvoiceList myList = Query();
-			string[] myBill = null;
-			UI.Run(() => UI.Click(myList, "AddButton"),
-				f => { UI.Find<RadioButton>(f, "InvoiceTypeSelect1463").Checked = true; UI.Press(f, "OkButton"); },
-				f => { myBill = new[] { f.Text, InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "RedBlueFlag") }; f.Close(); });
-			Assert.Equal(new[] { "销售专用发票(红字)", "5", "1" }, myBill);
+			foreach (string sType in new[] { "1460", "1461", "1462", "1463" })
+			{
+				string[] myNew = null;
+				UI.Run(() => UI.Click(myList, "AddButton"),
+					f => { UI.Find<RadioButton>(f, "InvoiceTypeSelect" + sType).Checked = true; UI.Press(f, "OkButton"); },
+					f => { myNew = new[] { InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "InvoiceCode").Substring(0, 5), InvoiceTests.Text(f, "BillCode") }; f.Close(); });
+				Assert.Equal(new[] { "5", sType + "-", sType }, myNew);
+			}
 			UI.Select(Grid(myList), 3);
 			UI.Run(() => UI.Key(myList, Keys.F5), f => f.Close());
-			Xs_Invoice myCopy = null;
+			UI.Select(Grid(myList), 4);
+			string[] myBill = null;
 			UI.Run(() => UI.Click(myList, "CopyButton"), f =>
 			{
-				myCopy = (Xs_Invoice)f;
-				myBill = new[] { InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "InvoiceCode"), InvoiceTests.Text(f, "CusCode"), UI.Cell(UI.Find<GridInput>(f, "Grid"), 2, "MaterialCode") };
+				GridInput g = UI.Find<GridInput>(f, "Grid");
+				myBill = new[] { InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "InvoiceCode").Substring(0, 5), InvoiceTests.Text(f, "BillCode"), InvoiceTests.Text(f, "RedBlueFlag"), InvoiceTests.Text(f, "Title"), InvoiceTests.Text(f, "CusCode"), UI.Cell(g, 1, "MaterialCode"), UI.Cell(g, 1, "Quantity") };
 				UI.Run(() => UI.Click(f, "SaveButton"));
 				f.Close();
 			});
-			Assert.Equal("5", myBill[0]);
-			Assert.StartsWith("1460-", myBill[1]);
-			Assert.Equal(new[] { "C002", "M003" }, myBill.Skip(2));
-			Assert.Equal(4, Grid(Query("CusCode", "C002")).Rows.Count);
+			Assert.Equal(new[] { "5", "1463-", "1463", "1", "销售专用发票(红字)", "C002", "M002", "1" }, myBill);
+			C1.Win.C1FlexGrid.C1FlexGrid myGrid = Grid(Query("CusCode", "C002"));
+			Assert.Equal(new object[] { "1463", "1463-" }, new[] { myGrid[3, "BillCode"], myGrid[3, "InvoiceCode"].ToString().Substring(0, 5) });
 		}
 	}
 }

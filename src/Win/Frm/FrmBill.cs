@@ -21,6 +21,9 @@ namespace ZENLEREX.Win.Frm
 		private readonly Panel myBillPanel = new Panel();
 		private string _InputTextStylesCode;
 		private int _OperationState = (int)StaticVariable.OperationStateConst.DataBrowse;
+		private bool _Loaded, _StatePending;
+		/// <summary>Keep="1"的输入控件载入时的值，新增时恢复</summary>
+		private Dictionary<Control, object> myKeepValues = new Dictionary<Control, object>();
 
 		public FrmBill()
 		{
@@ -81,7 +84,7 @@ namespace ZENLEREX.Win.Frm
 		}
 
 		/// <summary>
-		/// 单据状态：新增时输入恢复缺省值，新增与修改时可录入，浏览时锁定
+		/// 单据状态：新增时输入恢复缺省值，新增与修改时可录入，浏览时锁定；窗口载入前设置的状态在载入时(Load事件之前)生效
 		/// </summary>
 		public int OperationState
 		{
@@ -89,12 +92,28 @@ namespace ZENLEREX.Win.Frm
 			set
 			{
 				_OperationState = value;
-				if (value == (int)StaticVariable.OperationStateConst.DataAdd)
-					BillInputControlResume();
-				InputLock();
-				if (OperationStateChange != null)
-					OperationStateChange(this, EventArgs.Empty);
+				_StatePending = !_Loaded;
+				if (_Loaded)
+					OperationStateApply();
 			}
+		}
+
+		private void OperationStateApply()
+		{
+			if (_OperationState == (int)StaticVariable.OperationStateConst.DataAdd)
+				BillInputControlResume();
+			InputLock();
+			if (OperationStateChange != null)
+				OperationStateChange(this, EventArgs.Empty);
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			_Loaded = true;
+			if (_StatePending)
+				OperationStateApply();
+			base.OnLoad(e);
+			myKeepValues = InputStyles.Inputs(this).Where(c => InputStyles.Attr(c, "Keep") == "1").ToDictionary(c => c, InputStyles.GetValue);
 		}
 
 		private void InputLock()
@@ -160,6 +179,8 @@ namespace ZENLEREX.Win.Frm
 		public void BillInputControlResume()
 		{
 			InputStyles.Resume(this);
+			foreach (KeyValuePair<Control, object> k in myKeepValues)
+				InputStyles.SetValue(k.Key, k.Value);
 			foreach (GridInput g in Grids)
 				g.GridDataSource = null;
 		}
