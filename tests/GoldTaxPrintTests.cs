@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
 using ZENLEREX.Client.Xs;
@@ -54,9 +56,11 @@ namespace ZENLEREX.Tests
 					File.Delete(p);
 			InvoiceTests.Browse(3, f =>
 			{
-				string sPreview = null;
-				UI.Run(() => UI.Click(f, "PrintViewButton2"), p => { sPreview = p.Text + ((PrintPreviewDialog)p).Document.DocumentName; p.Close(); });
-				Assert.Equal("打印预览 - 销售专用发票销售专用发票", sPreview);
+				string[] myPreview = new string[2];
+				for (int i = 0; i < 2; i++)
+					UI.Run(() => UI.Click(f, "PrintViewButton2"), p => { myPreview[i] = p.Text + ((PrintPreviewDialog)p).Document.DocumentName + p.Location; p.Close(); });
+				Assert.StartsWith("打印预览 - 销售专用发票销售专用发票", myPreview[0]);
+				Assert.Equal(myPreview[0], myPreview[1]);
 				UI.Click(f, "PrintButton2");
 			});
 			string sPdf = null;
@@ -68,6 +72,13 @@ namespace ZENLEREX.Tests
 			Assert.Contains("1462-20261203-001", sText);
 			Assert.Contains("北方机械厂", sText);
 			Assert.Contains("1356", sText);
+			p2 = Process.Start(new ProcessStartInfo("pdftotext", "-bbox \"" + sPdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+			string sBox = p2.StandardOutput.ReadToEnd();
+			double dWidth = double.Parse(Regex.Match(sBox, "<page width=\"([0-9.]+)\"").Groups[1].Value, CultureInfo.InvariantCulture);
+			double[] myLeft = Regex.Matches(sBox, "xMin=\"([0-9.]+)\"").Cast<Match>().Select(m => double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+			double[] myRight = Regex.Matches(sBox, "xMax=\"([0-9.]+)\"").Cast<Match>().Select(m => double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+			Assert.InRange(myLeft.Min(), 71, 73);
+			Assert.InRange(myRight.Max(), myLeft.Min(), dWidth - 71);
 		}
 	}
 }

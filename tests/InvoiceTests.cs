@@ -72,6 +72,21 @@ namespace ZENLEREX.Tests
 		}
 	
 		[Fact]
+		public void ChinaMoneyKeepsTheZeroAfterYuanWithoutJiao()
+		{
+			UI.SignIn();
+			Xs_Invoice f = Open("1460");
+			UI.Click(f, "AddButton");
+			UI.Type(f, "CusCode", "C002");
+			GridInput g = UI.Find<GridInput>(f, "Grid");
+			UI.Edit(g, 1, "MaterialCode", "M003");
+			UI.Edit(g, 1, "Quantity", "1");
+			UI.Edit(g, 1, "TaxUnitPrice", "100.05");
+			Assert.Empty(UI.Run(() => UI.Click(f, "SaveButton")));
+			Assert.Equal("壹佰元零伍分", Text(f, "ChinaMoney"));
+		}
+
+		[Fact]
 		public void SaveRefusesEmptyRequiredInputAndQuantityNotAboveZero()
 		{
 			UI.SignIn();
@@ -160,6 +175,7 @@ namespace ZENLEREX.Tests
 				Assert.False(UI.Enabled(f, "InvalideButton") || UI.Enabled(f, "CheckButton") || UI.Enabled(f, "GoldTaxButton"));
 				Assert.Equal("当前单据已作废,不能修改！", UI.Run(() => UI.Click(f, "UpdateButton")).Single());
 			});
+			Assert.Equal("系统管理员", ListTests.Grid(ListTests.Query())[3, "InvalideMakerName"]);
 		}
 
 		[Fact]

@@ -2522,7 +2522,7 @@ namespace ZENLEREX.Client.Xs
 			//处理数值中存在的多个零的现象，如102300.40应读成拾万贰仟叁佰元肆角,而不是拾万零贰仟叁佰零元肆角
 			int JScaleTemp = chineseChar.IndexOf("元", 0) + 1;
 			int KScaleTemp = chineseChar.IndexOf("角", 0) + 1;
-			if (JScaleTemp != -1 && KScaleTemp != -1)
+			if (JScaleTemp != 0 && KScaleTemp != 0)
 			{
 				int KKScaleTemp = chineseChar.IndexOf("零", JScaleTemp);
 				if (KKScaleTemp != -1)

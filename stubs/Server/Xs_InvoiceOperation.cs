@@ -79,6 +79,7 @@ namespace ZENLEREX.Server
 			{
 				Set(r, "WholeMoney", Lines(V(r, "InvoiceMainID")).Sum(l => D(l, "WholeMoney")));
 				Set(r, "CheckerName", UserName(V(r, "Checker")));
+				Set(r, "InvalideMakerName", UserName(V(r, "InvalideMaker")));
 			}
 		}
 

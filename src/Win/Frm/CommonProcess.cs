@@ -75,6 +75,9 @@ namespace ZENLEREX.Win.Frm
 				using (Font myFont = new Font("Noto Sans CJK SC", 9), myTitleFont = new Font("Noto Sans CJK SC", 16, FontStyle.Bold))
 				{
 					Graphics g = e.Graphics;
+					// Mono的打印Graphics把页面的1/100英寸单位当作磅(1/72英寸)
+					if (!PrintView && Type.GetType("Mono.Runtime") != null)
+						g.ScaleTransform(72f / 100, 72f / 100);
 					float x = e.MarginBounds.Left, y = e.MarginBounds.Top, h = 22;
 					string sTitle = myMain[InputStyles.Attr(myStyle, "Title")].ToString();
 					g.DrawString(sTitle, myTitleFont, Brushes.Black, x + (e.MarginBounds.Width - g.MeasureString(sTitle, myTitleFont).Width) / 2, y);
@@ -115,6 +118,7 @@ namespace ZENLEREX.Win.Frm
 					myPreview.Document = myDocument;
 					myPreview.Text = "打印预览 - " + Form.Text;
 					myPreview.ClientSize = new Size(800, 760);
+					myPreview.StartPosition = FormStartPosition.CenterScreen;
 					myPreview.ShowDialog();
 				}
 			else

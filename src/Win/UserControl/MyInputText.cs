@@ -91,6 +91,7 @@ namespace ZENLEREX.Win.UserControl
 			myLabel.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			myComboBox.Dock = DockStyle.Fill;
 			myComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			myComboBox.Font = new System.Drawing.Font("Noto Sans CJK SC", 9);
 			this.Controls.Add(myComboBox);
 			this.Controls.Add(myLabel);
 		}
