@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
 using ZENLEREX.Client.Xs;
-using ZENLEREX.Win.UserControl;
 
 namespace ZENLEREX.Tests
 {
@@ -24,10 +23,7 @@ namespace ZENLEREX.Tests
 			UI.SignIn();
 			File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GoldTaxCard.xml"));
 			Xs_Invoice myBill = InvoiceTests.Open("1460");
-			UI.Click(myBill, "AddButton");
-			UI.Type(myBill, "CusCode", "C002");
-			UI.Edit(UI.Find<GridInput>(myBill, "Grid"), 1, "MaterialCode", "M002");
-			UI.Edit(UI.Find<GridInput>(myBill, "Grid"), 1, "Quantity", "4");
+			InvoiceTests.AddBill(myBill, "C002", "M002", "4");
 			UI.Run(() => UI.Click(myBill, "SaveButton"));
 			UI.Run(() => UI.Click(myBill, "CheckButton"));
 			UI.Click(myBill, "GoldTaxButton");

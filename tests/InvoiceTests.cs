@@ -25,6 +25,15 @@ namespace ZENLEREX.Tests
 			return (Xs_Invoice)myMain.MdiChildren.Single();
 		}
 
+		/// <summary>新增 with a customer and one line, typed as a user does.</summary>
+		internal static void AddBill(Xs_Invoice f, string CusCode, string MaterialCode, string Quantity)
+		{
+			UI.Click(f, "AddButton");
+			UI.Type(f, "CusCode", CusCode);
+			UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "MaterialCode", MaterialCode);
+			UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "Quantity", Quantity);
+		}
+
 		internal static string Text(Form f, string Name) { return UI.Find<Control>(f, Name).Text; }
 
 		[Fact]
@@ -76,12 +85,8 @@ namespace ZENLEREX.Tests
 		{
 			UI.SignIn();
 			Xs_Invoice f = Open("1460");
-			UI.Click(f, "AddButton");
-			UI.Type(f, "CusCode", "C002");
-			GridInput g = UI.Find<GridInput>(f, "Grid");
-			UI.Edit(g, 1, "MaterialCode", "M003");
-			UI.Edit(g, 1, "Quantity", "1");
-			UI.Edit(g, 1, "TaxUnitPrice", "100.05");
+			AddBill(f, "C002", "M003", "1");
+			UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "TaxUnitPrice", "100.05");
 			Assert.Empty(UI.Run(() => UI.Click(f, "SaveButton")));
 			Assert.Equal("壹佰元零伍分", Text(f, "ChinaMoney"));
 		}
@@ -136,10 +141,7 @@ namespace ZENLEREX.Tests
 			{
 				UI.SignIn("admin", d => System.IO.File.WriteAllText(d, System.IO.File.ReadAllText(d).Replace("\"Xs_CreditControl\" Value=\"1\"", "\"Xs_CreditControl\" Value=\"" + sSetting + "\"")));
 				Xs_Invoice f = Open("1460");
-				UI.Click(f, "AddButton");
-				UI.Type(f, "CusCode", "C001");
-				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "MaterialCode", "M001");
-				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "Quantity", "40");
+				AddBill(f, "C001", "M001", "40");
 				UI.Click(f, "SaveButton");
 				string sMessage = "客户华东电子有限公司信用额度5000.00，已用1243.00，本次4800.00，超出信用额度！";
 				if (sSetting == "1")
@@ -206,10 +208,7 @@ namespace ZENLEREX.Tests
 			{
 				UI.Click(f, "DownRowButton");
 				Assert.Equal("销售普通发票(红字)", Text(f, "Title"));
-				UI.Click(f, "AddButton");
-				UI.Type(f, "CusCode", "C002");
-				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "MaterialCode", "M002");
-				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "Quantity", "2");
+				AddBill(f, "C002", "M002", "2");
 				Assert.Empty(UI.Run(() => UI.Click(f, "SaveButton")));
 				Assert.Equal(new[] { "1460-", "1460", "0", "销售普通发票" }, new[] { Text(f, "InvoiceCode").Substring(0, 5), Text(f, "BillCode"), Text(f, "RedBlueFlag"), Text(f, "Title") });
 			});
