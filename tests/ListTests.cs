@@ -84,13 +84,13 @@ namespace ZENLEREX.Tests
 			UI.Run(() => UI.Click(myList, "CopyButton"), f =>
 			{
 				GridInput g = UI.Find<GridInput>(f, "Grid");
-				myBill = new[] { InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "InvoiceCode").Substring(0, 5), InvoiceTests.Text(f, "BillCode"), InvoiceTests.Text(f, "RedBlueFlag"), InvoiceTests.Text(f, "Title"), InvoiceTests.Text(f, "CusCode"), UI.Cell(g, 1, "MaterialCode"), UI.Cell(g, 1, "Quantity") };
+				myBill = new[] { InvoiceTests.Text(f, "InvoiceMainID"), InvoiceTests.Text(f, "InvoiceCode").Substring(0, 13), InvoiceTests.Text(f, "BillDate"), InvoiceTests.Text(f, "BillCode"), InvoiceTests.Text(f, "RedBlueFlag"), InvoiceTests.Text(f, "Title"), InvoiceTests.Text(f, "CusCode"), UI.Cell(g, 1, "MaterialCode"), UI.Cell(g, 1, "Quantity") };
 				UI.Run(() => UI.Click(f, "SaveButton"));
 				f.Close();
 			});
-			Assert.Equal(new[] { "5", "1463-", "1463", "1", "销售专用发票(红字)", "C002", "M002", "1" }, myBill);
+			Assert.Equal(new[] { "5", "1463-" + System.DateTime.Today.ToString("yyyyMMdd"), System.DateTime.Today.ToString("yyyy-MM-dd"), "1463", "1", "销售专用发票(红字)", "C002", "M002", "1" }, myBill);
 			C1.Win.C1FlexGrid.C1FlexGrid myGrid = Grid(Query("CusCode", "C002"));
-			Assert.Equal(new object[] { "1463", "1463-" }, new[] { myGrid[3, "BillCode"], myGrid[3, "InvoiceCode"].ToString().Substring(0, 5) });
+			Assert.Equal(new object[] { "1463", myBill[1], myBill[2] }, new[] { myGrid[3, "BillCode"], myGrid[3, "InvoiceCode"].ToString().Substring(0, 13), myGrid[3, "BillDate"].ToString().Substring(0, 10) });
 		}
 	}
 }

@@ -165,7 +165,7 @@ namespace ZENLEREX.Win.Frm
 		{
 			DataTable myMain = BillData.Tables[MainTableName];
 			string[] myKeep = Referenced ? new[] { BillIDObjectCode, BillCodeObjectCode, GetKyYearPeriodDateObjectCode, "BillCode", "RedBlueFlag", "Title" }
-				: Copy ? new[] { BillIDObjectCode, BillCodeObjectCode, CheckObjectCode, "CheckerName", "CheckDate", "InvalideMaker", "InvalideMakerName", "OriginCode" } : new string[0];
+				: Copy ? new[] { BillIDObjectCode, BillCodeObjectCode, GetKyYearPeriodDateObjectCode, CheckObjectCode, "CheckerName", "CheckDate", "InvalideMaker", "InvalideMakerName", "OriginCode" } : new string[0];
 			foreach (Control c in InputStyles.Inputs(this).Where(c => !myKeep.Contains(c.Name)))
 				if (myMain != null && myMain.Rows.Count > 0 && myMain.Columns.Contains(c.Name))
 					InputStyles.SetValue(c, myMain.Rows[0][c.Name]);
