@@ -20,10 +20,11 @@ namespace ZENLEREX.Tests
 		[Fact]
 		public void GoldTaxIssuesPrintsAndCancelsTheInvoiceOfABillMadeInTheProgram()
 		{
-			UI.SignIn();
+			UI.SignIn("admin", d => File.WriteAllText(d, File.ReadAllText(d).Replace("InvoiceMainID=\"4\"", "InvoiceMainID=\"40000\"")));
 			File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GoldTaxCard.xml"));
 			Xs_Invoice myBill = InvoiceTests.Open("1460");
 			InvoiceTests.AddBill(myBill, "C002", "M002", "4");
+			Assert.Equal("40001", InvoiceTests.Text(myBill, "InvoiceMainID"));
 			UI.Run(() => UI.Click(myBill, "SaveButton"));
 			UI.Run(() => UI.Click(myBill, "CheckButton"));
 			UI.Click(myBill, "GoldTaxButton");

@@ -92,7 +92,36 @@ namespace ZENLEREX.Tests
 		}
 
 		[Fact]
-		public void SaveRefusesEmptyRequiredInputAndQuantityNotAboveZero()
+		public void QuantityEditsReapplyThePricePolicyUnlessReferencedAndAmountEditsKeepThePrice()
+		{
+			UI.SignIn();
+			Xs_Invoice f = Open("1460");
+			AddBill(f, "C002", "M001", "2");
+			GridInput g = UI.Find<GridInput>(f, "Grid");
+			foreach (string[] t in new[] { new[] { "Quantity", "3", "345" }, new[] { "AssiQuantity", "2", "460" } })
+			{
+				UI.Edit(g, 1, "TaxUnitPrice", "100");
+				UI.Edit(g, 1, t[0], t[1]);
+				Assert.Equal(new[] { "115", t[2] }, new[] { UI.Cell(g, 1, "TaxUnitPrice"), UI.Cell(g, 1, "WholeMoney") });
+			}
+			UI.Edit(g, 2, "MaterialCode", "M002");
+			UI.Edit(g, 2, "BillMoney", "100");
+			Assert.Equal(new[] { "56.50", "113.00" }, new[] { UI.Cell(g, 2, "TaxUnitPrice"), UI.Cell(g, 2, "WholeMoney") });
+			UI.Type(f, "ForeignCurrCode", "USD");
+			UI.Type(f, "AccRate", "");
+			UI.Edit(g, 1, "MaterialCode", "M002");
+			Assert.Equal(new string[] { "56.5", null }, new[] { UI.Cell(g, 1, "PriceStandard"), UI.Cell(g, 1, "TaxUnitPrice") });
+			f.MdiParent.Close();
+			Browse(2, b =>
+			{
+				UI.Key(b, Keys.F3);
+				UI.Edit(UI.Find<GridInput>(b, "Grid"), 1, "Quantity", "3");
+				Assert.Equal("113", UI.Cell(UI.Find<GridInput>(b, "Grid"), 1, "TaxUnitPrice"));
+			});
+		}
+
+		[Fact]
+		public void SaveRefusesEmptyRequiredInputQuantityNotAboveZeroAndPriceBelowTheLimit()
 		{
 			UI.SignIn();
 			Xs_Invoice f = Open("1460");
@@ -103,6 +132,9 @@ namespace ZENLEREX.Tests
 			Assert.Equal("\"客户编码\"不能为空！", UI.Run(() => UI.Click(f, "SaveButton")).Single());
 			UI.Type(f, "CusCode", "C002");
 			Assert.Equal("第(1)行产品的数量(-2.00)不能小于等于0！", UI.Run(() => UI.Click(f, "SaveButton")).Single());
+			UI.Edit(g, 1, "Quantity", "2");
+			UI.Edit(g, 1, "TaxUnitPrice", "10");
+			Assert.Equal("第(1)行产品的含税单价(10.0000)小于最低单价(20.0000)！", UI.Run(() => UI.Click(f, "SaveButton")).Single());
 			Assert.Equal(0, f.OperationState);
 			UI.Click(f, "QuitButton");
 			Assert.Equal(2, f.OperationState);
@@ -125,13 +157,13 @@ namespace ZENLEREX.Tests
 			{
 				UI.Key(f, Keys.F3);
 				Assert.Equal(1, f.OperationState);
-				UI.Edit(UI.Find<GridInput>(f, "Grid"), 2, "Quantity", "20");
+				UI.Edit(UI.Find<GridInput>(f, "Grid"), 1, "Quantity", "30");
 				UI.Type(f, "Remark", "改数量");
 				UI.Key(f, Keys.F6);
 				Assert.Equal(2, f.OperationState);
-				Assert.Equal("壹仟伍佰捌拾贰元整", Text(f, "ChinaMoney"));
+				Assert.Equal("壹仟玖佰贰拾壹元整", Text(f, "ChinaMoney"));
 			});
-			Browse(3, f => Assert.Equal(new[] { "改数量", "20", "3" }, new[] { Text(f, "Remark"), UI.Cell(UI.Find<GridInput>(f, "Grid"), 2, "Quantity"), Text(f, "InvoiceMainID") }));
+			Browse(3, f => Assert.Equal(new[] { "改数量", "30", "3" }, new[] { Text(f, "Remark"), UI.Cell(UI.Find<GridInput>(f, "Grid"), 1, "Quantity"), Text(f, "InvoiceMainID") }));
 		}
 
 		[Fact]

@@ -601,7 +601,8 @@ namespace ZENLEREX.Client.Xs
 		{
             if (!BillDataValidity())
                 return;
-            IfLimitPrice();
+            if (IfLimitPrice())
+                return;
 
             ZENLEREX.Win.UserControl.GridInput myGridInput = (ZENLEREX.Win.UserControl.GridInput)FindControl(this.GridInputName);
 
@@ -921,7 +922,7 @@ namespace ZENLEREX.Client.Xs
                 case "GoldTaxButton":
                     {
                         //处理金税部分
-                        int invmainid = System.Convert.ToInt16(this.FindControl("InvoiceMainID").Text.ToString());
+                        int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
                         byte taxtype = 0;
                         switch (this.BillIdNumberCode)
                         {
@@ -1138,7 +1139,7 @@ namespace ZENLEREX.Client.Xs
 					myGridInput[e.Row, "UnitPrice"] = CommonFunction.UnitPriceDeci(decimal.Parse(myGridInput[e.Row, "TaxUnitPrice"].ToString()) / (1 + decimal.Parse(myGridInput[e.Row, "TaxRate"].ToString())));	
 
 				GridChangePrice(myGridInput,e.Row,QuantityValue);
-				if(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "" || ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "null" || ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "" || ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "null")
+				if((((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "" && ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "null") || (((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "" && ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "null"))
 					return;
 				PricePolicyOperation(true, e.Row);
 			}
@@ -1239,6 +1240,8 @@ namespace ZENLEREX.Client.Xs
 							myGridInput[e.Row, "UnitPrice"] = CommonFunction.UnitPriceDeci(UnitP);
 						}
 					}
+					if(UnitP == 0 && myGridInput[e.Row, "UnitPrice"] != null)
+						UnitP = decimal.Parse(myGridInput[e.Row, "UnitPrice"].ToString());
 					if(myGridInput[e.Row, "UnitPrice"] != null)
 						if(myGridInput[e.Row, "TaxRate"] != null)
 							myGridInput[e.Row, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(UnitP * (1 + decimal.Parse(myGridInput[e.Row, "TaxRate"].ToString())));
@@ -1354,7 +1357,7 @@ namespace ZENLEREX.Client.Xs
                     myGridInput[e.Row, "Quantity"] = CommonFunction.NumberDeci(TempAssiValue * DecConver);
 
 				GridChangePrice(myGridInput, e.Row, TempAssiValue);
-				if(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "" || ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "null" || ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "" || ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "null")
+				if((((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "" && ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != "null") || (((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "" && ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ConsignCode")).Text != "null"))
 					return;
 				PricePolicyOperation(true, e.Row);
 			}
@@ -1836,7 +1839,7 @@ namespace ZENLEREX.Client.Xs
                         if (TextRow)
                         {
                             myGridInput[IntRow, "PriceStandard"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()));
-                            if (this.FindControl("AccRate").Text != null && decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()) != 0)
+                            if (this.FindControl("AccRate").Text.ToString().Trim() != "" && decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()) != 0)
                             {
                                 myGridInput[IntRow, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()) / decimal.Parse(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("AccRate")).Text.ToString().Trim()));
 
@@ -1852,20 +1855,20 @@ namespace ZENLEREX.Client.Xs
                             }
                             else
                             {
-                                myGridInput[myGridInput.Row, "TaxUnitPrice"] = null;
-                                myGridInput[myGridInput.Row, "UnitPrice"] = null;
-                                myGridInput[myGridInput.Row, "BillMoney"] = null;
-                                myGridInput[myGridInput.Row, "TaxMoney"] = null;
+                                myGridInput[IntRow, "TaxUnitPrice"] = null;
+                                myGridInput[IntRow, "UnitPrice"] = null;
+                                myGridInput[IntRow, "BillMoney"] = null;
+                                myGridInput[IntRow, "TaxMoney"] = null;
 
-                                myGridInput[myGridInput.Row, "CapWholeMoney"] = null;
-                                myGridInput[myGridInput.Row, "CapBillMoney"] = null;
-                                myGridInput[myGridInput.Row, "CapTaxMoney"] = null;
+                                myGridInput[IntRow, "CapWholeMoney"] = null;
+                                myGridInput[IntRow, "CapBillMoney"] = null;
+                                myGridInput[IntRow, "CapTaxMoney"] = null;
                             }
                         }
                         else
                         {
                             myGridInput[myGridInput.Rows.Fixed + i, "PriceStandard"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()));
-                            if (this.FindControl("AccRate").Text != null && decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()) != 0)
+                            if (this.FindControl("AccRate").Text.ToString().Trim() != "" && decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()) != 0)
                             {
                                 myGridInput[myGridInput.Rows.Fixed + i, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()) / decimal.Parse(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("AccRate")).Text.ToString().Trim()));
                                 if (myGridInput[myGridInput.Rows.Fixed + i, "TaxRate"] != null)
@@ -2355,7 +2358,7 @@ namespace ZENLEREX.Client.Xs
 			if(!SecurityOperation())
 				return;
 			//处理金税部分
-			int invmainid = System.Convert.ToInt16(this.FindControl("InvoiceMainID").Text.ToString());
+			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
 			byte taxtype = 0;
 			switch(this.BillIdNumberCode)
 			{
@@ -2374,7 +2377,7 @@ namespace ZENLEREX.Client.Xs
 			if(!SecurityOperation())
 				return;
 			//处理金税部分
-			int invmainid = System.Convert.ToInt16(this.FindControl("InvoiceMainID").Text.ToString());
+			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
 			byte taxtype = 0;
 			switch(this.BillIdNumberCode)
 			{
@@ -2399,7 +2402,7 @@ namespace ZENLEREX.Client.Xs
 			if(!SecurityOperation())
 				return;
 			//处理金税部分
-			int invmainid = System.Convert.ToInt16(this.FindControl("InvoiceMainID").Text.ToString());
+			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
 			byte taxtype = 0;
 			switch(this.BillIdNumberCode)
 			{

@@ -121,7 +121,7 @@ namespace ZENLEREX.Win.Frm
 					myPreview.StartPosition = FormStartPosition.CenterScreen;
 					myPreview.ShowDialog();
 				}
-			else
+			else if (!ShowPrintDialog || new PrintDialog { Document = myDocument }.ShowDialog() == DialogResult.OK)
 				myDocument.Print();
 		}
 	}

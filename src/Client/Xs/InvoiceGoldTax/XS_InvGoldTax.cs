@@ -56,8 +56,10 @@ namespace ZENLEREX.Client.Xs.InvoiceGoldTax
 			foreach (DataRow r in myBill.Tables["BillSubDataTable"].Rows)
 				myLines.Rows.Add(new object[] { r["InvMaterialName"].ToString().Trim() != "" ? r["InvMaterialName"] : r["MaterialName"], r["Quantity"], r["UnitPrice"], r["TaxRate"], r["BillMoney"], r["TaxMoney"] });
 			string sNumber = myCard.Issue(_TaxType, myMain["CusName"].ToString(), myMain["TaxCode"].ToString(), myMain["Bank"] + " " + myMain["ConsignAddress"], myLines);
-			Operation("Xs_Invoice_SetOriginCode", InvoiceMainID, "OriginCode", sNumber);
-			return sNumber;
+			if (Operation("Xs_Invoice_SetOriginCode", InvoiceMainID, "OriginCode", sNumber) != null)
+				return sNumber;
+			myCard.Cancel(_TaxType, sNumber);
+			return "";
 		}
 
 		private string OriginCode(int InvoiceMainID)

@@ -112,6 +112,8 @@ namespace ZENLEREX.Client.Xs
             invoice.OperationState = 0;
             if (select.InvoiceType == null)
             {
+                invoice.Dispose();
+                select.Dispose();
                 return;
             }
             switch (select.InvoiceType)
@@ -132,6 +134,7 @@ namespace ZENLEREX.Client.Xs
                     invoice.BillIdNumberCode = "1463";
                     break;
             }
+            select.Dispose();
             if (base.MdiParent != null)
             {
                 invoice.MdiParent = base.MdiParent;
@@ -202,6 +205,7 @@ namespace ZENLEREX.Client.Xs
                         base.QueryOperation();
                     }
                 }
+                hc.Dispose();
             }
             else if (base.QueryCondition != null)
             {
@@ -274,7 +278,7 @@ namespace ZENLEREX.Client.Xs
                     break;
 
                 case Keys.F:
-                    if (((Control.ModifierKeys & Keys.Control) == Keys.Control) && this.BrowseButton.Enabled)
+                    if (((Control.ModifierKeys & Keys.Control) == Keys.Control) && this.QueryButton.Enabled)
                     {
                         this.QueryButtonOperation(true);
                     }

@@ -237,7 +237,7 @@ namespace ZENLEREX.Client.Xs
             {
                 if (_GridInput[IntRow, "TaxUnitPrice"] != null)
                     _GridInput[IntRow, "WholeMoney"] = CommonFunction.MoneyDeci(decimal.Parse(_GridInput[IntRow, "TaxUnitPrice"].ToString()) * decimal.Parse(_GridInput[IntRow, "Quantity"].ToString()));
-                if (_GridInput[IntRow, "UnitPrice"] != null)
+                if (_GridInput[IntRow, "TaxUnitPrice"] != null)
                     if (_GridInput[IntRow, "TaxRate"] != null)
                         _GridInput[IntRow, "BillMoney"] = CommonFunction.MoneyDeci(decimal.Parse(_GridInput[IntRow, "Quantity"].ToString()) * (decimal.Parse(_GridInput[IntRow, "TaxUnitPrice"].ToString()) / (1 + decimal.Parse(_GridInput[IntRow, "TaxRate"].ToString()))));
                     else _GridInput[IntRow, "BillMoney"] = CommonFunction.MoneyDeci(decimal.Parse(_GridInput[IntRow, "Quantity"].ToString()) * decimal.Parse(_GridInput[IntRow, "TaxUnitPrice"].ToString()));
