@@ -642,9 +642,9 @@ namespace ZENLEREX.Client.Xs
                     break;
             }
             WriteChinaMoney();
-			WirteChinaBillDate();
+			WriteChinaBillDate();
 		}
-		private void WirteChinaBillDate()
+		private void WriteChinaBillDate()
 		{
 			ZENLEREX.Win.UserControl.MyInputText myBillDate;
 			ZENLEREX.Win.UserControl.MyInputText myYear;
@@ -706,7 +706,7 @@ namespace ZENLEREX.Client.Xs
             {
                 this.OperationState = (int)StaticVariable.OperationStateConst.DataUpdate;
                 ControlAccRate();
-                UptateInputControlStateData();
+                UpdateInputControlStateData();
             }
         }
 
@@ -853,7 +853,7 @@ namespace ZENLEREX.Client.Xs
                 case "AddButton":
                     //单据状态新增
                     this.OperationState = (int)StaticVariable.OperationStateConst.DataAdd;                    
-                    this.UptateInputControlStateData();
+                    this.UpdateInputControlStateData();
                     break;
                 case "UpdateButton":
                     //单据状态修改
@@ -1019,7 +1019,7 @@ namespace ZENLEREX.Client.Xs
 
                 myGridInput_Consign.SumOperation();
                 myGridInput_ConsignRef.SumOperation();
-                UptateInputControlStateData();
+                UpdateInputControlStateData();
                 this.FindControl(this.GridInputName).Visible = true;
                 this.FindControl("Grid2").Visible = false;
             }
@@ -1375,15 +1375,15 @@ namespace ZENLEREX.Client.Xs
 				decimal DecQuantity = 0;
 				if(myGridInput[e.Row, "Quantity"] != null)
 					DecQuantity = decimal.Parse(myGridInput[e.Row, "Quantity"].ToString());
-				decimal DecConoer = 0;
+				decimal DecConver = 0;
 				if(myGridInput[e.Row, "ConverRate"] != null)
-					DecConoer = decimal.Parse(myGridInput[e.Row, "ConverRate"].ToString());
+					DecConver = decimal.Parse(myGridInput[e.Row, "ConverRate"].ToString());
 				decimal TempValue = 0;
-				if(DecConoer == 0)
+				if(DecConver == 0)
 					myGridInput[e.Row, "AssiQuantity"] = null;
 				else
 				{
-					TempValue = CommonFunction.NumberDeci(DecQuantity / DecConoer);
+					TempValue = CommonFunction.NumberDeci(DecQuantity / DecConver);
 					if(TempValue != 0)
 						myGridInput[e.Row, "AssiQuantity"] = TempValue;
 					else
@@ -1601,7 +1601,7 @@ namespace ZENLEREX.Client.Xs
 		private void SetGridStyle()
 		{
 			ZENLEREX.Win.Common.AccessDataSet myAccessDataSetOne = new ZENLEREX.Win.Common.AccessDataSet();
-			DataSet myDateSet =myAccessDataSetOne.CreatInDataSet("XS_InvoiceOrder");
+			DataSet myDataSet =myAccessDataSetOne.CreatInDataSet("XS_InvoiceOrder");
 			System.Data.DataTable myTableQuery = new DataTable("QueryCondition");
 			myTableQuery.Columns.Add("Name");
 			myTableQuery.Columns.Add("Value");
@@ -1612,11 +1612,11 @@ namespace ZENLEREX.Client.Xs
 			myDataRow["Value"] = ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("OrderCode")).Text.ToString().Trim();
 			myTableQuery.Rows.Add(myDataRow);
 
-			myDateSet.Tables.Add(myTableQuery);
+			myDataSet.Tables.Add(myTableQuery);
 			ZENLEREX.Win.UserControl.GridInput myGridInput =(ZENLEREX.Win.UserControl.GridInput)this.FindControl("Grid");
 
 			DataSet returnDS;
-			if(StaticVariable.sZENLEREXWebService.Execute(myDateSet,out returnDS))
+			if(StaticVariable.sZENLEREXWebService.Execute(myDataSet,out returnDS))
 				if(returnDS.Tables["ReturnTableMain"].Rows.Count != 0){
 					DataTable myDataTable = returnDS.Tables["ReturnTableMain"];
 					((ZENLEREX.Win.UserControl.InputComboBox)this.FindControl("SellTypeCode")).Value = myDataTable.Rows[0]["SellTypeCode"].ToString().Trim();
@@ -1960,7 +1960,7 @@ namespace ZENLEREX.Client.Xs
                 myGridInput_ConsignRef.GridDataSource = GetSumInvSub(_dtInvConRef);
                 myGridInput_ConsignRef.ReferenceDataOperation = false;
                 this.BillBrowseData(ConsignReferDsc.SelectData, true);
-                UptateInputControlStateData();
+                UpdateInputControlStateData();
                 GridReferMoney();
                 myGridInput_Consign.SumOperation();
                 myGridInput_ConsignRef.SumOperation();
@@ -2006,13 +2006,13 @@ namespace ZENLEREX.Client.Xs
                 InvoiceReferDsc.SelectData.Tables[0].TableName = this.MainTableName;
                 myGridInput_Consign.ReferenceDataOperation = false;
                 this.BillBrowseData(InvoiceReferDsc.SelectData, true);
-                UptateInputControlStateData();
+                UpdateInputControlStateData();
                 GridReferMoney();
                 myGridInput_Consign.SumOperation();
             }
         }
 
-        private void UptateInputControlStateData()
+        private void UpdateInputControlStateData()
         {
             ZENLEREX.Win.UserControl.GridInput myGridInput = (ZENLEREX.Win.UserControl.GridInput)this.FindControl(this.GridInputName);
             if (((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("SourceInvoiceCode")).Text != ""
