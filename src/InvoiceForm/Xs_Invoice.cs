@@ -536,17 +536,17 @@ namespace ZENLEREX.Client.Xs
 		{
 			ZENLEREX.Win.UserControl.GridInput myGridInput;
 			myGridInput=(ZENLEREX.Win.UserControl.GridInput)this.FindControl("Grid");
-			decimal te=0;
+			decimal DecWholeMoney=0;
 			if(myGridInput.GetSumColmnValue("WholeMoney")!=null&&myGridInput.GetSumColmnValue("WholeMoney").ToString()!="")
 			{
-				te=decimal.Parse(myGridInput.GetSumColmnValue("WholeMoney").ToString());
+				DecWholeMoney=decimal.Parse(myGridInput.GetSumColmnValue("WholeMoney").ToString());
 			}
-			if(te==0)
+			if(DecWholeMoney==0)
 			{
 				((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ChinaMoney")).Text="";
 			}
 			else
-				((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ChinaMoney")).Text =this.ChangeMoneyToChinese(te);
+				((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("ChinaMoney")).Text =this.ChangeMoneyToChinese(DecWholeMoney);
 			
 		}
 		private bool ThisBillDataValidity(ZENLEREX.Win.UserControl.GridInput _GridInput)
@@ -1147,30 +1147,30 @@ namespace ZENLEREX.Client.Xs
 			if(e.ColumnName == "TaxRate")
 			{
 				//计算不含税单价
-				decimal dt = 0;
-				decimal dtu = 0;
+				decimal DecTaxRate = 0;
+				decimal DecTaxUnitPrice = 0;
 				if(myGridInput[e.Row, "TaxUnitPrice"] != null)
-					dtu = decimal.Parse(myGridInput[e.Row, "TaxUnitPrice"].ToString());
+					DecTaxUnitPrice = decimal.Parse(myGridInput[e.Row, "TaxUnitPrice"].ToString());
 				if(myGridInput[e.Row, "TaxRate"] != null)
-					dt = decimal.Parse(myGridInput[e.Row, "TaxRate"].ToString());
-				if(dt == 0)
-					myGridInput[e.Row, "UnitPrice"] = dtu;
+					DecTaxRate = decimal.Parse(myGridInput[e.Row, "TaxRate"].ToString());
+				if(DecTaxRate == 0)
+					myGridInput[e.Row, "UnitPrice"] = DecTaxUnitPrice;
 				else
-					myGridInput[e.Row, "UnitPrice"] = CommonFunction.UnitPriceDeci(dtu / (1 + dt));
-				GridChangePrice(myGridInput,e.Row,dtu);
+					myGridInput[e.Row, "UnitPrice"] = CommonFunction.UnitPriceDeci(DecTaxUnitPrice / (1 + DecTaxRate));
+				GridChangePrice(myGridInput,e.Row,DecTaxUnitPrice);
 			}
 			if(e.ColumnName == "UnitPrice")
 			{
-				decimal de = 0;
+				decimal DecUnitPrice = 0;
 				if(myGridInput[e.Row, "UnitPrice"] != null)
-					de = decimal.Parse(myGridInput[e.Row, "UnitPrice"].ToString());
-				if(de == 0)
+					DecUnitPrice = decimal.Parse(myGridInput[e.Row, "UnitPrice"].ToString());
+				if(DecUnitPrice == 0)
 					myGridInput[e.Row, "TaxUnitPrice"] = null;
 				else if(myGridInput[e.Row, "TaxRate"] != null)
-					myGridInput[e.Row, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(de * (1 + decimal.Parse(myGridInput[e.Row, "TaxRate"].ToString())));
+					myGridInput[e.Row, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(DecUnitPrice * (1 + decimal.Parse(myGridInput[e.Row, "TaxRate"].ToString())));
 				else
-					myGridInput[e.Row, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(de);
-				GridChangePrice(myGridInput,e.Row,de);
+					myGridInput[e.Row, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(DecUnitPrice);
+				GridChangePrice(myGridInput,e.Row,DecUnitPrice);
 			}
 			if(e.ColumnName == "TaxUnitPrice")
 			{
@@ -1691,7 +1691,7 @@ namespace ZENLEREX.Client.Xs
 		{
 			sCusMaterialCode = "";
 			sCusMaterialName = "";
-			bool bayes = false;
+			bool bFound = false;
 			DataSet ds = null;
 			if(sCusCode != "" && sMaterialCode != "")
 			{
@@ -1703,7 +1703,7 @@ namespace ZENLEREX.Client.Xs
 				{
 					sCusMaterialCode = ds.Tables["QuoteCusMaterial"].Rows[0]["CusMaterialCode"].ToString().Trim();
 					sCusMaterialName = ds.Tables["QuoteCusMaterial"].Rows[0]["CusMaterialName"].ToString().Trim();
-					bayes = true;
+					bFound = true;
 				}
 				if(ds != null)
 					ds.Dispose();
@@ -1711,7 +1711,7 @@ namespace ZENLEREX.Client.Xs
 					dt.Dispose();
 
 			}
-			return bayes;
+			return bFound;
 		}
 
 
@@ -1916,9 +1916,9 @@ namespace ZENLEREX.Client.Xs
 							LimitePrice = decimal.Parse(myGrid[i, "LimitePrice"].ToString()) / decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim());//最底售价是本币的，外币时进行换算
 					if(TaxUnitPrice < LimitePrice)
 					{
-						string Convert = LimitePrice.ToString("###,###." + new string(char.Parse("0"), int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
-						string Temp = TaxUnitPrice.ToString("###,###." + new string(char.Parse("0"), int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
-						MessageWindow.Show("第(" + i + ")行产品的含税单价(" + Temp + ")小于最低单价(" + Convert + ")！",StaticVariable.MessageBoxTitle);
+						string strLimitePrice = LimitePrice.ToString("###,###." + new string(char.Parse("0"), int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
+						string strTaxUnitPrice = TaxUnitPrice.ToString("###,###." + new string(char.Parse("0"), int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
+						MessageWindow.Show("第(" + i + ")行产品的含税单价(" + strTaxUnitPrice + ")小于最低单价(" + strLimitePrice + ")！",StaticVariable.MessageBoxTitle);
 						return true;
 					}
 				}

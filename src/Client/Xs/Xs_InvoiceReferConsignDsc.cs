@@ -132,8 +132,8 @@ namespace ZENLEREX.Client.Xs
         //小计合计
         private void RowSum(ZENLEREX.Win.UserControl.GridInput _GridInput, int curRow)
         {
-            int rows34 = _GridInput.Rows.Fixed - 1;
-            int rows44 = _GridInput.Rows.Count - 1;
+            int upperSumRow = _GridInput.Rows.Fixed - 1;
+            int sumRow = _GridInput.Rows.Count - 1;
             int i = 0;
             for (i = curRow; i > _GridInput.Rows.Fixed; i--)
             {
@@ -141,7 +141,7 @@ namespace ZENLEREX.Client.Xs
                     || _GridInput.Rows[i]["ConsignCode"].ToString().Trim() == "合计"
                 )
                 {
-                    rows34 = i;
+                    upperSumRow = i;
                     break;
                 }
             }
@@ -151,30 +151,30 @@ namespace ZENLEREX.Client.Xs
                     || _GridInput.Rows[i]["ConsignCode"].ToString().Trim() == "合计"
                 )
                 {
-                    rows44 = i;
+                    sumRow = i;
                     break;
                 }
             }
             //小计处理
-            decimal fQuantity100 = 0;
-            decimal fWholeMoney92 = 0;
-            for (i = rows34 + 1; i < rows44; i++)
+            decimal fQuantity = 0;
+            decimal fWholeMoney = 0;
+            for (i = upperSumRow + 1; i < sumRow; i++)
             {
                 if (_GridInput.Rows[i]["Select"] != null
                     && bool.Parse(_GridInput.Rows[i]["Select"].ToString()))
                 {
                     if (_GridInput[i, "Quantity"] != null)
-                        fQuantity100 += decimal.Parse(_GridInput[i, "Quantity"].ToString());
+                        fQuantity += decimal.Parse(_GridInput[i, "Quantity"].ToString());
                     if (_GridInput[i, "WholeMoney"] != null)
-                        fWholeMoney92 += decimal.Parse(_GridInput[i, "WholeMoney"].ToString());
+                        fWholeMoney += decimal.Parse(_GridInput[i, "WholeMoney"].ToString());
                 }
             }
-            _GridInput[rows44, "Quantity"] = fQuantity100;
-            _GridInput[rows44, "WholeMoney"] = fWholeMoney92;
+            _GridInput[sumRow, "Quantity"] = fQuantity;
+            _GridInput[sumRow, "WholeMoney"] = fWholeMoney;
 
             int rowsAll = 0;
-            fQuantity100 = 0;
-            fWholeMoney92 = 0;
+            fQuantity = 0;
+            fWholeMoney = 0;
             for (i = _GridInput.Rows.Fixed; i < _GridInput.Rows.Count; i++)
             {
                 if (_GridInput.Rows[i]["ConsignCode"].ToString().Trim() == "合计")
@@ -188,14 +188,14 @@ namespace ZENLEREX.Client.Xs
                         && bool.Parse(_GridInput.Rows[i]["Select"].ToString()))
                     {
                         if (_GridInput[i, "Quantity"] != null)
-                            fQuantity100 += decimal.Parse(_GridInput[i, "Quantity"].ToString());
+                            fQuantity += decimal.Parse(_GridInput[i, "Quantity"].ToString());
                         if (_GridInput[i, "WholeMoney"] != null)
-                            fWholeMoney92 += decimal.Parse(_GridInput[i, "WholeMoney"].ToString());
+                            fWholeMoney += decimal.Parse(_GridInput[i, "WholeMoney"].ToString());
                     }
                 }
             }
-            _GridInput[rowsAll, "Quantity"] = fQuantity100;
-            _GridInput[rowsAll, "WholeMoney"] = fWholeMoney92;
+            _GridInput[rowsAll, "Quantity"] = fQuantity;
+            _GridInput[rowsAll, "WholeMoney"] = fWholeMoney;
         }
 
 

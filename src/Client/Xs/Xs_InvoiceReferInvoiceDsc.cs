@@ -85,14 +85,13 @@ namespace ZENLEREX.Client.Xs
 		{
 			GridInput myGridInput = (GridInput)sender;
 
-			int ii = 0;
-			ii = int.Parse(myGridInput[e.Row, "SourceMainID"].ToString().Trim());
+			int iSourceMainID = int.Parse(myGridInput[e.Row, "SourceMainID"].ToString().Trim());
 
 			if(myGridInput[e.Row, "Select"].ToString().Trim() == "True")
 			{
 				for(int i = myGridInput.Rows.Fixed ;i < (myGridInput.AvailabilityDataRows + myGridInput.Rows.Fixed);i++)
 				{
-					if(int.Parse(myGridInput[i, "SourceMainID"].ToString().Trim()) == ii)
+					if(int.Parse(myGridInput[i, "SourceMainID"].ToString().Trim()) == iSourceMainID)
 						myGridInput[i, "Select"] = "True";
 				}
 
@@ -101,7 +100,7 @@ namespace ZENLEREX.Client.Xs
 			{
 				for(int i = myGridInput.Rows.Fixed; i < (myGridInput.AvailabilityDataRows + myGridInput.Rows.Fixed); i++)
 				{
-					if(int.Parse(myGridInput[i, "SourceMainID"].ToString().Trim()) == ii)
+					if(int.Parse(myGridInput[i, "SourceMainID"].ToString().Trim()) == iSourceMainID)
 						myGridInput[i, "Select"] = "False";
 				}
 			}

@@ -195,17 +195,17 @@ namespace ZENLEREX.Client.Xs
         {
             if (bShowDialog)
             {
-                Xs_InvoiceQC hc = new Xs_InvoiceQC();
-                hc.ShowDialog();
-                if (hc.QueryCondition != null)
+                Xs_InvoiceQC myXs_InvoiceQC = new Xs_InvoiceQC();
+                myXs_InvoiceQC.ShowDialog();
+                if (myXs_InvoiceQC.QueryCondition != null)
                 {
-                    base.QueryCondition = hc.QueryCondition;
+                    base.QueryCondition = myXs_InvoiceQC.QueryCondition;
                     if (base.QueryCondition != null)
                     {
                         base.QueryOperation();
                     }
                 }
-                hc.Dispose();
+                myXs_InvoiceQC.Dispose();
             }
             else if (base.QueryCondition != null)
             {
