@@ -34,7 +34,7 @@ namespace ZENLEREX.Client.Xs
         private System.Windows.Forms.ToolBarButton toolBarButton6;
         private System.Windows.Forms.ToolBarButton toolBarButton5;
         private System.Windows.Forms.ToolBarButton ReferButton;
-        private System.Windows.Forms.ContextMenu contextMenu1;
+        private System.Windows.Forms.ContextMenu ReferMenu;
         private System.Windows.Forms.MenuItem ReferConsign;
         private System.Windows.Forms.MenuItem ReferInvoice;
         private System.Windows.Forms.ToolBarButton InvalideButton;
@@ -43,10 +43,10 @@ namespace ZENLEREX.Client.Xs
         private System.Windows.Forms.ToolBarButton PrintViewButton2;
         private System.Windows.Forms.ToolBarButton PrintButton2;
         private System.Windows.Forms.ToolBarButton toolBarButton4;
-        private System.Windows.Forms.ContextMenu contextMenu2;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem3;
+        private System.Windows.Forms.ContextMenu GoldTaxMenu;
+        private System.Windows.Forms.MenuItem GoldTaxMakeItem;
+        private System.Windows.Forms.MenuItem GoldTaxPrintItem;
+        private System.Windows.Forms.MenuItem GoldTaxCancelItem;
         private System.Windows.Forms.ToolBarButton GoldTaxButton;
         private System.Windows.Forms.ToolBarButton toolBarButton7;
         private XS_InvGoldTax gtx;
@@ -104,7 +104,7 @@ namespace ZENLEREX.Client.Xs
             this.SysHelpButton = new System.Windows.Forms.ToolBarButton();
             this.toolBarButton6 = new System.Windows.Forms.ToolBarButton();
             this.ReferButton = new System.Windows.Forms.ToolBarButton();
-            this.contextMenu1 = new System.Windows.Forms.ContextMenu();
+            this.ReferMenu = new System.Windows.Forms.ContextMenu();
             this.ReferConsign = new System.Windows.Forms.MenuItem();
             this.InvoiceApplyItem = new System.Windows.Forms.MenuItem();
             this.ReferInvoice = new System.Windows.Forms.MenuItem();
@@ -115,10 +115,10 @@ namespace ZENLEREX.Client.Xs
             this.PrintViewButton2 = new System.Windows.Forms.ToolBarButton();
             this.PrintButton2 = new System.Windows.Forms.ToolBarButton();
             this.toolBarButton4 = new System.Windows.Forms.ToolBarButton();
-            this.contextMenu2 = new System.Windows.Forms.ContextMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
+            this.GoldTaxMenu = new System.Windows.Forms.ContextMenu();
+            this.GoldTaxMakeItem = new System.Windows.Forms.MenuItem();
+            this.GoldTaxPrintItem = new System.Windows.Forms.MenuItem();
+            this.GoldTaxCancelItem = new System.Windows.Forms.MenuItem();
             this.GoldTaxButton = new System.Windows.Forms.ToolBarButton();
             this.toolBarButton7 = new System.Windows.Forms.ToolBarButton();
             this.UpdateNameButton = new System.Windows.Forms.ToolBarButton();
@@ -265,15 +265,15 @@ namespace ZENLEREX.Client.Xs
             // 
             // ReferButton
             // 
-            this.ReferButton.DropDownMenu = this.contextMenu1;
+            this.ReferButton.DropDownMenu = this.ReferMenu;
             this.ReferButton.ImageIndex = 7;
             this.ReferButton.Style = System.Windows.Forms.ToolBarButtonStyle.DropDownButton;
             this.ReferButton.Tag = "ReferButton";
             this.ReferButton.Text = "引用";
             // 
-            // contextMenu1
+            // ReferMenu
             // 
-            this.contextMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.ReferMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.ReferConsign,
             this.InvoiceApplyItem,
             this.ReferInvoice});
@@ -336,34 +336,34 @@ namespace ZENLEREX.Client.Xs
             // 
             this.toolBarButton4.Style = System.Windows.Forms.ToolBarButtonStyle.Separator;
             // 
-            // contextMenu2
+            // GoldTaxMenu
             // 
-            this.contextMenu2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-            this.menuItem1,
-            this.menuItem2,
-            this.menuItem3});
+            this.GoldTaxMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.GoldTaxMakeItem,
+            this.GoldTaxPrintItem,
+            this.GoldTaxCancelItem});
             // 
-            // menuItem1
+            // GoldTaxMakeItem
             // 
-            this.menuItem1.Index = 0;
-            this.menuItem1.Text = "开票";
-            this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            this.GoldTaxMakeItem.Index = 0;
+            this.GoldTaxMakeItem.Text = "开票";
+            this.GoldTaxMakeItem.Click += new System.EventHandler(this.GoldTaxMakeItem_Click);
             // 
-            // menuItem2
+            // GoldTaxPrintItem
             // 
-            this.menuItem2.Index = 1;
-            this.menuItem2.Text = "打印";
-            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+            this.GoldTaxPrintItem.Index = 1;
+            this.GoldTaxPrintItem.Text = "打印";
+            this.GoldTaxPrintItem.Click += new System.EventHandler(this.GoldTaxPrintItem_Click);
             // 
-            // menuItem3
+            // GoldTaxCancelItem
             // 
-            this.menuItem3.Index = 2;
-            this.menuItem3.Text = "作废";
-            this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+            this.GoldTaxCancelItem.Index = 2;
+            this.GoldTaxCancelItem.Text = "作废";
+            this.GoldTaxCancelItem.Click += new System.EventHandler(this.GoldTaxCancelItem_Click);
             // 
             // GoldTaxButton
             // 
-            this.GoldTaxButton.DropDownMenu = this.contextMenu2;
+            this.GoldTaxButton.DropDownMenu = this.GoldTaxMenu;
             this.GoldTaxButton.ImageIndex = 18;
             this.GoldTaxButton.Style = System.Windows.Forms.ToolBarButtonStyle.DropDownButton;
             this.GoldTaxButton.Tag = "GoldTaxButton";
@@ -1061,7 +1061,7 @@ namespace ZENLEREX.Client.Xs
 					this.FindControl("Title").Text="销售普通发票(红字)";
 					this.FindControl("RedBlueFlag").Text="1";
 					this.FindControl("BillCode").Text="1461";
-					this.ReferButton.DropDownMenu=this.contextMenu1;
+					this.ReferButton.DropDownMenu=this.ReferMenu;
 					this.ReferButton.Style=System.Windows.Forms.ToolBarButtonStyle.DropDownButton;
 					break;
 				case "1462":
@@ -1077,7 +1077,7 @@ namespace ZENLEREX.Client.Xs
 					this.FindControl("Title").Text="销售专用发票(红字)";
 					this.FindControl("RedBlueFlag").Text="1";
 					this.FindControl("BillCode").Text="1463";
-					this.ReferButton.DropDownMenu=this.contextMenu1;
+					this.ReferButton.DropDownMenu=this.ReferMenu;
 					this.ReferButton.Style=System.Windows.Forms.ToolBarButtonStyle.DropDownButton;
 					break;
 			}
@@ -2353,7 +2353,7 @@ namespace ZENLEREX.Client.Xs
 			}
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void GoldTaxMakeItem_Click(object sender, System.EventArgs e)
 		{			
 			if(!SecurityOperation())
 				return;
@@ -2372,7 +2372,7 @@ namespace ZENLEREX.Client.Xs
 			this.FindControl("OriginCode").Text =gtx.GoldTaxMakeInvoice(invmainid).Trim();
 		}
 
-		private void menuItem3_Click(object sender, System.EventArgs e)
+		private void GoldTaxCancelItem_Click(object sender, System.EventArgs e)
 		{
 			if(!SecurityOperation())
 				return;
@@ -2397,7 +2397,7 @@ namespace ZENLEREX.Client.Xs
 			}
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void GoldTaxPrintItem_Click(object sender, System.EventArgs e)
 		{
 			if(!SecurityOperation())
 				return;

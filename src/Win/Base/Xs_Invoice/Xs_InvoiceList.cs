@@ -49,11 +49,11 @@ namespace ZENLEREX.Client.Xs
             ((System.ComponentModel.ISupportInitialize)(this.gridQuery1)).BeginInit();
             this.gridQuery1.Name = "gridQuery1";
             this.gridQuery1.Rows.Count = 2;
-            this.gridQuery1.DoubleClick += new EventHandler(this.gridBaseSetQuery_DoubleClick);
+            this.gridQuery1.DoubleClick += new EventHandler(this.gridQuery1_DoubleClick);
             this.toolBarBase.Buttons.AddRange(new ToolBarButton[] { this.BrowseButton, this.CopyButton, this.AddButton, this.toolBarButton5, this.QueryButton, this.RefreshButton, this.toolBarButton4, this.SysHelpButton, this.ExitButton });
             this.toolBarBase.Name = "toolBarBase";
             this.toolBarBase.Size = new System.Drawing.Size(0x498, 0x2b);
-            this.toolBarBase.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.BaseSettoolBar_ButtonClick);
+            this.toolBarBase.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBarBase_ButtonClick);
             this.imageListBase.ImageStream = ((System.Windows.Forms.ImageListStreamer)(manager.GetObject("imageListBase.ImageStream")));
             this.TitleBar.Name = "TitleBar";
             this.CopyButton.ImageIndex = 7;
@@ -213,12 +213,12 @@ namespace ZENLEREX.Client.Xs
             }
         }
 
-        private void gridBaseSetQuery_DoubleClick(object sender, EventArgs e)
+        private void gridQuery1_DoubleClick(object sender, EventArgs e)
         {
             this.BrowseRowOperation(2, false);
         }
 
-        private void BaseSettoolBar_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
+        private void toolBarBase_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
         {
             if (e.Button.Tag != null)
             {
