@@ -412,7 +412,7 @@ namespace ZENLEREX.Client.Xs
 		{
 			switch(this.OperationState)
 			{
-				case 0:
+				case (int)StaticVariable.OperationStateConst.DataAdd:
 					this.AddButton.Enabled = false ;
 					this.UpdateButton.Enabled = false ;
 					this.DelButton.Enabled = false ;
@@ -431,7 +431,7 @@ namespace ZENLEREX.Client.Xs
                     this.FindControl(this.GridInputName).Visible = true;
                     this.FindControl("Grid2").Visible = false;
 					break ;
-				case 1:
+				case (int)StaticVariable.OperationStateConst.DataUpdate:
 					this.AddButton.Enabled = false ;
 					this.UpdateButton.Enabled = false ;
 					this.DelButton.Enabled = false ;
@@ -448,7 +448,7 @@ namespace ZENLEREX.Client.Xs
 					this.InvalideButton.Enabled =false ;
 					this.ReNewButton.Enabled =false ;
 					break ;
-				case 2:
+				case (int)StaticVariable.OperationStateConst.DataBrowse:
 					this.AddButton.Enabled = true ;
 					this.UpdateButton.Enabled = true ;
 					this.DelButton.Enabled = true ;

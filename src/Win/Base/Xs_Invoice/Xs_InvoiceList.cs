@@ -1,6 +1,7 @@
 namespace ZENLEREX.Client.Xs
 {
     using ZENLEREX.Win.Frm;
+    using ZENLEREX.Win.Common;
     using System;
     using System.Windows.Forms;
     using System.ComponentModel;
@@ -52,7 +53,7 @@ namespace ZENLEREX.Client.Xs
             this.gridQuery1.DoubleClick += new EventHandler(this.gridQuery1_DoubleClick);
             this.toolBarBase.Buttons.AddRange(new ToolBarButton[] { this.BrowseButton, this.CopyButton, this.AddButton, this.toolBarButton5, this.QueryButton, this.RefreshButton, this.toolBarButton4, this.SysHelpButton, this.ExitButton });
             this.toolBarBase.Name = "toolBarBase";
-            this.toolBarBase.Size = new System.Drawing.Size(0x498, 0x2b);
+            this.toolBarBase.Size = new System.Drawing.Size(1176, 43);
             this.toolBarBase.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBarBase_ButtonClick);
             this.imageListBase.ImageStream = ((System.Windows.Forms.ImageListStreamer)(manager.GetObject("imageListBase.ImageStream")));
             this.TitleBar.Name = "TitleBar";
@@ -89,7 +90,7 @@ namespace ZENLEREX.Client.Xs
             this.toolBarButton1.Style = System.Windows.Forms.ToolBarButtonStyle.Separator;
             this.AutoScaleBaseSize = new System.Drawing.Size(6, 14);
             this.BrowseQueryConditionColmnsCode = "InvoiceMainID";
-            this.ClientSize = new System.Drawing.Size(592, 0x143);
+            this.ClientSize = new System.Drawing.Size(592, 323);
             this.InputControlsStylesCode = "Xs_InvoiceList";
             base.Name = "Xs_InvoiceList";
             this.QueryReturnTableName = "ReturnTable";
@@ -109,7 +110,7 @@ namespace ZENLEREX.Client.Xs
             Xs_Invoice invoice = new Xs_Invoice();
             invoice.QueryCondition = this.BrowseRowQueryCondition;
             invoice.QueryData = this.QueryReturnTable;
-            invoice.OperationState = 0;
+            invoice.OperationState = (int)StaticVariable.OperationStateConst.DataAdd;
             if (select.InvoiceType == null)
             {
                 invoice.Dispose();
@@ -215,7 +216,7 @@ namespace ZENLEREX.Client.Xs
 
         private void gridQuery1_DoubleClick(object sender, EventArgs e)
         {
-            this.BrowseRowOperation(2, false);
+            this.BrowseRowOperation((int)StaticVariable.OperationStateConst.DataBrowse, false);
         }
 
         private void toolBarBase_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
@@ -229,7 +230,7 @@ namespace ZENLEREX.Client.Xs
                     {
                         if (str == "CopyButton")
                         {
-                            this.BrowseRowOperation(0, true);
+                            this.BrowseRowOperation((int)StaticVariable.OperationStateConst.DataAdd, true);
                             return;
                         }
                         if (str == "AddButton")
@@ -239,7 +240,7 @@ namespace ZENLEREX.Client.Xs
                         }
                         if (str == "BrowseButton")
                         {
-                            this.BrowseRowOperation(2, false);
+                            this.BrowseRowOperation((int)StaticVariable.OperationStateConst.DataBrowse, false);
                             return;
                         }
                         if (str == "RefreshButton")
@@ -287,7 +288,7 @@ namespace ZENLEREX.Client.Xs
                 case Keys.C:
                     if (((Control.ModifierKeys & Keys.Control) == Keys.Control) && this.CopyButton.Enabled && this.SecurityOperation(sender, this.CopyButton.Tag.ToString()))
                     {
-                        this.BrowseRowOperation(0, true);
+                        this.BrowseRowOperation((int)StaticVariable.OperationStateConst.DataAdd, true);
                     }
                     break;
             }

@@ -31,7 +31,7 @@ namespace ZENLEREX.Client.Xs
             this.DefaultButton.Visible = true;
             this.DefaultButton.Click += new EventHandler(this.DefaultButton_Click);
             this.AutoScaleBaseSize = new System.Drawing.Size(6, 14);
-            this.ClientSize = new System.Drawing.Size(0x15a, 0xe5);
+            this.ClientSize = new System.Drawing.Size(346, 229);
             this.Controls.AddRange(new Control[] { this.OkButton, this.DefaultButton });
             this.InputControlsStylesCode = "Xs_InvoiceQC";
             this.Name = "Xs_InvoiceQC";
