@@ -225,43 +225,29 @@ namespace ZENLEREX.Client.Xs
             {
                 if (this.SecurityOperation(sender, e.Button.Tag.ToString()))
                 {
-                    string str;
-                    if ((str = e.Button.Tag.ToString()) != null)
+                    switch (e.Button.Tag.ToString())
                     {
-                        if (str == "CopyButton")
-                        {
+                        case "CopyButton":
                             this.BrowseRowOperation((int)StaticVariable.OperationStateConst.DataAdd, true);
-                            return;
-                        }
-                        if (str == "AddButton")
-                        {
+                            break;
+                        case "AddButton":
                             this.AddRowOperation();
-                            return;
-                        }
-                        if (str == "BrowseButton")
-                        {
+                            break;
+                        case "BrowseButton":
                             this.BrowseRowOperation((int)StaticVariable.OperationStateConst.DataBrowse, false);
-                            return;
-                        }
-                        if (str == "RefreshButton")
-                        {
+                            break;
+                        case "RefreshButton":
                             this.QueryButtonOperation(false);
-                            return;
-                        }
-                        if (str == "SysHelpButton")
-                        {
+                            break;
+                        case "SysHelpButton":
                             SendKeys.Send("{F1}");
-                            return;
-                        }
-                        if (str == "ExitButton")
-                        {
+                            break;
+                        case "ExitButton":
                             base.Close();
-                            return;
-                        }
-                        if (str == "QueryButton")
-                        {
+                            break;
+                        case "QueryButton":
                             this.QueryButtonOperation(true);
-                        }
+                            break;
                     }
                 }
             }
@@ -299,17 +285,12 @@ namespace ZENLEREX.Client.Xs
             if (KeyString != "")
             {
                 string mdiMenuItem_Name = "Xs_CommonInvBill_Edit";
-                string str;
-                if ((str = KeyString) != null)
+                switch (KeyString)
                 {
-                    if (str == "CopyButton")
-                    {
+                    case "CopyButton":
                         return ZENLEREX.Win.Common.CommonFunction.Security(mdiMenuItem_Name);
-                    }
-                    if (str == "AddButton")
-                    {
+                    case "AddButton":
                         return ZENLEREX.Win.Common.CommonFunction.Security(mdiMenuItem_Name);
-                    }
                 }
             }
             return true;
