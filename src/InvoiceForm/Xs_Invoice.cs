@@ -654,7 +654,7 @@ namespace ZENLEREX.Client.Xs
 			myYear=(ZENLEREX.Win.UserControl.MyInputText)this.FindControl("Year");
 			myMonth=(ZENLEREX.Win.UserControl.MyInputText)this.FindControl("Month");
 			myDay=(ZENLEREX.Win.UserControl.MyInputText)this.FindControl("Day");
-			DateTime dat=DateTime.Parse(myBillDate.TextBoxText.ToString());
+			DateTime dat=DateTime.Parse(myBillDate.TextBoxText);
 			myYear.TextBoxText =dat.Year.ToString();
 			myMonth.TextBoxText =dat.Month.ToString();
 			myDay.TextBoxText =dat.Day.ToString();
@@ -922,7 +922,7 @@ namespace ZENLEREX.Client.Xs
                 case "GoldTaxButton":
                     {
                         //处理金税部分
-                        int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
+                        int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text);
                         byte taxtype = 0;
                         switch (this.BillIdNumberCode)
                         {
@@ -1396,14 +1396,14 @@ namespace ZENLEREX.Client.Xs
 		{
 			//计算总金额
 
-			if(this.FindControl("AccRate").Text.ToString().Trim() != null && this.FindControl("AccRate").Text.ToString().Trim() !="")
+			if(this.FindControl("AccRate").Text.Trim() != null && this.FindControl("AccRate").Text.Trim() !="")
 			{
 				if(_GridInput[IntRow, "WholeMoney"] != null)
-					_GridInput[IntRow, "CapWholeMoney"] = CommonFunction.MoneyDeci(decimal.Parse(_GridInput[IntRow, "WholeMoney"].ToString()) * decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()));
+					_GridInput[IntRow, "CapWholeMoney"] = CommonFunction.MoneyDeci(decimal.Parse(_GridInput[IntRow, "WholeMoney"].ToString()) * decimal.Parse(this.FindControl("AccRate").Text.Trim()));
 				else
 					_GridInput[IntRow, "CapWholeMoney"] = null;
 				if(_GridInput[IntRow, "BillMoney"] != null)
-					_GridInput[IntRow, "CapBillMoney"] = CommonFunction.MoneyDeci(decimal.Parse(_GridInput[IntRow, "BillMoney"].ToString()) * decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()));
+					_GridInput[IntRow, "CapBillMoney"] = CommonFunction.MoneyDeci(decimal.Parse(_GridInput[IntRow, "BillMoney"].ToString()) * decimal.Parse(this.FindControl("AccRate").Text.Trim()));
 				else
 					_GridInput[IntRow, "CapBillMoney"] = null;
 				if(_GridInput[IntRow, "CapWholeMoney"] != null && _GridInput[IntRow, "CapBillMoney"] != null)
@@ -1559,22 +1559,22 @@ namespace ZENLEREX.Client.Xs
 			ZENLEREX.Win.UserControl.GridInput myGridInput;
 			myGridInput=(ZENLEREX.Win.UserControl.GridInput)this.FindControl("Grid");
 			//销售单价政策
-			if(((ZENLEREX.Win.UserControl.MyInputText)sender).Name == "CusCode" && this.FindControl("PriceMode").Text.ToString().Trim() == "0")
+			if(myInputText.Name == "CusCode" && this.FindControl("PriceMode").Text.Trim() == "0")
 				this.PricePolicyOperation(false, 0);
 			//当币别代码改变时
-			if(((Control)myInputText).Name == this.FindControl("ForeignCurrCode").Name.ToString().Trim())
+			if(myInputText.Name == this.FindControl("ForeignCurrCode").Name.Trim())
 			{
 				ControlAccRate();
 				for(int i = myGridInput.Rows.Fixed; i < myGridInput.AvailabilityDataRows + myGridInput.Rows.Fixed; i++)
 					GridChangeFor(myGridInput,i);
 			}
-			if(((Control)myInputText).Name == this.FindControl("AccRate").Name.ToString().Trim())
+			if(myInputText.Name == this.FindControl("AccRate").Name.Trim())
 			{
 				//当汇率改变时
 				for(int i = myGridInput.Rows.Fixed; i < myGridInput.AvailabilityDataRows + myGridInput.Rows.Fixed; i++)
 					GridChangeFor(myGridInput,i);
 			}
-			if(((Control)myInputText).Name == this.FindControl("CusCode").Name.ToString().Trim())
+			if(myInputText.Name == this.FindControl("CusCode").Name.Trim())
 			{
 				//当客户类型改变时
 				ControlAccRate();
@@ -1593,8 +1593,8 @@ namespace ZENLEREX.Client.Xs
 					RefreshCusMaterial(myGridInput, i);
 			}
 
-			if(((System.Windows.Forms.Control)myInputText).Name == this.FindControl("OrderCode").Name.ToString().Trim())
-				if(this.FindControl("OrderCode").Text.ToString().Trim() != "")
+			if(myInputText.Name == this.FindControl("OrderCode").Name.Trim())
+				if(this.FindControl("OrderCode").Text.Trim() != "")
 					SetGridStyle();
 		}
 
@@ -1609,7 +1609,7 @@ namespace ZENLEREX.Client.Xs
 			DataRow myDataRow;
 			myDataRow = myTableQuery.NewRow();
 			myDataRow["Name"] = "OrderCode";
-			myDataRow["Value"] = ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("OrderCode")).Text.ToString().Trim();
+			myDataRow["Value"] = ((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("OrderCode")).Text.Trim();
 			myTableQuery.Rows.Add(myDataRow);
 
 			myDataSet.Tables.Add(myTableQuery);
@@ -1839,9 +1839,9 @@ namespace ZENLEREX.Client.Xs
                         if (TextRow)
                         {
                             myGridInput[IntRow, "PriceStandard"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()));
-                            if (this.FindControl("AccRate").Text.ToString().Trim() != "" && decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()) != 0)
+                            if (this.FindControl("AccRate").Text.Trim() != "" && decimal.Parse(this.FindControl("AccRate").Text.Trim()) != 0)
                             {
-                                myGridInput[IntRow, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()) / decimal.Parse(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("AccRate")).Text.ToString().Trim()));
+                                myGridInput[IntRow, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()) / decimal.Parse(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("AccRate")).Text.Trim()));
 
                                 if (myGridInput[IntRow, "TaxRate"] != null)
                                 {
@@ -1868,9 +1868,9 @@ namespace ZENLEREX.Client.Xs
                         else
                         {
                             myGridInput[myGridInput.Rows.Fixed + i, "PriceStandard"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()));
-                            if (this.FindControl("AccRate").Text.ToString().Trim() != "" && decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim()) != 0)
+                            if (this.FindControl("AccRate").Text.Trim() != "" && decimal.Parse(this.FindControl("AccRate").Text.Trim()) != 0)
                             {
-                                myGridInput[myGridInput.Rows.Fixed + i, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()) / decimal.Parse(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("AccRate")).Text.ToString().Trim()));
+                                myGridInput[myGridInput.Rows.Fixed + i, "TaxUnitPrice"] = CommonFunction.UnitPriceDeci(decimal.Parse(TempDS.Tables[0].Rows[i]["Price"].ToString()) / decimal.Parse(((ZENLEREX.Win.UserControl.MyInputText)this.FindControl("AccRate")).Text.Trim()));
                                 if (myGridInput[myGridInput.Rows.Fixed + i, "TaxRate"] != null)
                                 {
                                     if (1 + decimal.Parse(myGridInput[myGridInput.Rows.Fixed + i, "TaxRate"].ToString()) != 0)
@@ -1912,12 +1912,12 @@ namespace ZENLEREX.Client.Xs
 					if(myGrid[i, "TaxUnitPrice"] != null)
 						TaxUnitPrice = decimal.Parse(myGrid[i, "TaxUnitPrice"].ToString());
 					if(myGrid[i, "LimitePrice"] != null)
-						if(this.FindControl("AccRate").Text.ToString().Trim() != null && this.FindControl("AccRate").Text.ToString().Trim() != "")
-							LimitePrice = decimal.Parse(myGrid[i, "LimitePrice"].ToString()) / decimal.Parse(this.FindControl("AccRate").Text.ToString().Trim());//最底售价是本币的，外币时进行换算
+						if(this.FindControl("AccRate").Text.Trim() != null && this.FindControl("AccRate").Text.Trim() != "")
+							LimitePrice = decimal.Parse(myGrid[i, "LimitePrice"].ToString()) / decimal.Parse(this.FindControl("AccRate").Text.Trim());//最底售价是本币的，外币时进行换算
 					if(TaxUnitPrice < LimitePrice)
 					{
-						string strLimitePrice = LimitePrice.ToString("###,###." + new string(char.Parse("0"), int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
-						string strTaxUnitPrice = TaxUnitPrice.ToString("###,###." + new string(char.Parse("0"), int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
+						string strLimitePrice = LimitePrice.ToString("###,###." + new string('0', int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
+						string strTaxUnitPrice = TaxUnitPrice.ToString("###,###." + new string('0', int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_UnitPriceDecimalDigits"))));
 						MessageWindow.Show("第(" + i + ")行产品的含税单价(" + strTaxUnitPrice + ")小于最低单价(" + strLimitePrice + ")！",StaticVariable.MessageBoxTitle);
 						return true;
 					}
@@ -2203,7 +2203,7 @@ namespace ZENLEREX.Client.Xs
 				decimal dQuantity = 0;
 				if(MyGridInput[i, "Quantity"] != null)
 					dQuantity = decimal.Parse(MyGridInput[i, "Quantity"].ToString());
-				string strQuantity = dQuantity.ToString("###,###." + new string(char.Parse("0"), int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_NumberDecimalDigits"))));
+				string strQuantity = dQuantity.ToString("###,###." + new string('0', int.Parse(ZENLEREX.Win.Common.StaticVariable.GetAccInformation("Gy_NumberDecimalDigits"))));
 				if(MyGridInput[i, "ConsignBillCode"] != null)
 				{
                     if (MyGridInput[i, "ConsignBillCode"].ToString().Trim() == "1450")
@@ -2216,7 +2216,7 @@ namespace ZENLEREX.Client.Xs
                     }
                     else if (MyGridInput[i, "ConsignBillCode"].ToString().Trim() == "1451")
                     {
-                        if (this.FindControl("BillCode").Text.ToString().Trim() == "1461" || this.FindControl("BillCode").Text.ToString().Trim() == "1463")
+                        if (this.FindControl("BillCode").Text.Trim() == "1461" || this.FindControl("BillCode").Text.Trim() == "1463")
                         {
                             if (dQuantity <= 0)
                             {
@@ -2335,21 +2335,21 @@ namespace ZENLEREX.Client.Xs
 		private void PrintOperation(bool printview)
 		{
 			ZENLEREX.Win.UserControl.GridInput myGridInput =(ZENLEREX.Win.UserControl.GridInput)this.FindControl("Grid");
-			if(((Control)myGridInput).Visible)
+			if(myGridInput.Visible)
 			{
 				ZENLEREX.Win.UserControl.GridInput myGridInput2 =(ZENLEREX.Win.UserControl.GridInput)this.FindControl("Grid2");
 				ZENLEREX.Win.Frm.CommonProcess myCommonProcess = new ZENLEREX.Win.Frm.CommonProcess();
 				
 				myGridInput2.DataTableName = "TmpTable";
 				myGridInput.DataTableName = "RefConsignSubList";
-				myCommonProcess.ShowPrint ("Xs_InvoiceEdit",(Control)this,null,printview,false);
+				myCommonProcess.ShowPrint ("Xs_InvoiceEdit",this,null,printview,false);
 				myGridInput.DataTableName = "BillSubDataTable" ;
 				myGridInput2.DataTableName ="RefConsignSubList";
 			}
 			else
 			{
 				ZENLEREX.Win.Frm.CommonProcess myCommonProcess = new ZENLEREX.Win.Frm.CommonProcess();
-				myCommonProcess.ShowPrint ("Xs_InvoiceEdit",(Control)this,null,printview,false);
+				myCommonProcess.ShowPrint ("Xs_InvoiceEdit",this,null,printview,false);
 			}
 		}
 
@@ -2358,7 +2358,7 @@ namespace ZENLEREX.Client.Xs
 			if(!SecurityOperation())
 				return;
 			//处理金税部分
-			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
+			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text);
 			byte taxtype = 0;
 			switch(this.BillIdNumberCode)
 			{
@@ -2377,7 +2377,7 @@ namespace ZENLEREX.Client.Xs
 			if(!SecurityOperation())
 				return;
 			//处理金税部分
-			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
+			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text);
 			byte taxtype = 0;
 			switch(this.BillIdNumberCode)
 			{
@@ -2402,7 +2402,7 @@ namespace ZENLEREX.Client.Xs
 			if(!SecurityOperation())
 				return;
 			//处理金税部分
-			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text.ToString());
+			int invmainid = System.Convert.ToInt32(this.FindControl("InvoiceMainID").Text);
 			byte taxtype = 0;
 			switch(this.BillIdNumberCode)
 			{
@@ -2452,7 +2452,7 @@ namespace ZENLEREX.Client.Xs
 
 			//计算人民币数值长度
 			MoneyScale = chineseMoneyUnit.Length;
-			if(MoneyScale >= 16 || MoneyValue < Convert.ToDecimal(0.01))
+			if(MoneyScale >= 16 || MoneyValue < 0.01m)
 			{
 				//超出转换范围
 				return "";
