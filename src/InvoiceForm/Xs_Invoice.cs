@@ -5,10 +5,8 @@ using System.Windows.Forms;
 using ZENLEREX.Win.Frm;
 using ZENLEREX.Win.Common;
 using System.Data;
-using ZENLEREX.Client.Xs;
 using ZENLEREX.Client.Xs.InvoiceGoldTax;
 using C1.Win.C1FlexGrid;
-using ZENLEREX.Client.Xs.InvoiceGoldTax;
 namespace ZENLEREX.Client.Xs
 {
 	/// <summary>
