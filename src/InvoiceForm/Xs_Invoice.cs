@@ -1104,7 +1104,7 @@ namespace ZENLEREX.Client.Xs
 				return;
 			if(e.ColumnName == "MaterialCode" || e.ColumnName == "CusMaterialCode")
 			{
-				if(myGridInput[e.Row, "AssiUnitname"] == null || myGridInput[e.Row, "AssiUnitname"].ToString().Trim() == "")
+				if(myGridInput[e.Row, "AssiUnitName"] == null || myGridInput[e.Row, "AssiUnitName"].ToString().Trim() == "")
 				{
 					myGridInput[e.Row, "AssiQuantity"] = null;
 					myGridInput.Cols["AssiQuantity"].AllowEditing = false;
@@ -1361,7 +1361,7 @@ namespace ZENLEREX.Client.Xs
 			}
 			if(e.ColumnName == "AssiUnitCode" || e.ColumnName == "AssiUnitName")
 			{
-				if(myGridInput[e.Row, "AssiUnitname"] == null || myGridInput[e.Row, "AssiUnitname"].ToString().Trim() == "")
+				if(myGridInput[e.Row, "AssiUnitName"] == null || myGridInput[e.Row, "AssiUnitName"].ToString().Trim() == "")
 				{
 					myGridInput[e.Row, "AssiQuantity"] = null;
 					myGridInput.Cols["AssiQuantity"].AllowEditing = false;
